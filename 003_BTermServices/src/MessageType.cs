@@ -1,0 +1,4 @@
+namespace BTermServices
+{
+    public enum MessageType { Info, Warning, Error, Log };
+}

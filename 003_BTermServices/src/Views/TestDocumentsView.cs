@@ -1,0 +1,7 @@
+using System.Web;
+using System.Web.Mvc;
+using BTermServices.Models;
+
+namespace BTermServices.Views
+{
+}
