@@ -40,7 +40,7 @@ namespace SmoothInterfaces
             bool filemaskdefined = false;
 
             // parse the command line arguments
-            var p = new NDesk.Options.OptionSet()
+            var p = new Mono.Options.OptionSet()
                 .Add("h|?|help",   v => showHelp = v != null)
                 .Add("s|split",    v => splitPackages = v!=null)
                 .Add("m|mask=",    v => { filemask = v; filemaskdefined = true; } )
