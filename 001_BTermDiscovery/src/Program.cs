@@ -1,7 +1,5 @@
 using Latino;
 using Latino.TextMining;
-using Latino.TextMining.Functors;
-using Latino.Visualization;
 using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
@@ -11,7 +9,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Diagnostics;
 using System.Threading;
-using BTermDiscovery.ValueProviders;
 using System.ServiceModel;
 using BTermDiscovery.OutlierServices;
 namespace BTermDiscovery
@@ -22,7 +19,7 @@ namespace BTermDiscovery
         public static void Main(string[] args)
         {
 
-            string inputDir = @"C:\Data\Dokumenti\GARTAREN\Projects\B-Term Discovery\NewClean\MigMag_ForTBBArt2\";
+            string inputDir = args.Length > 0 ? Path.GetFullPath(args[0]).TrimEnd('/', '\\') + @"\" : @"C:\Data\Dokumenti\GARTAREN\Projects\B-Term Discovery\NewClean\MigMag_ForTBBArt2\";
             string documentsFile = inputDir + @"Input\Documents.txt";
             string bTermsFile = inputDir + @"Input\BTerms.txt";
             string outliersFile = inputDir + @"Input\Outliers.txt";
@@ -53,6 +50,10 @@ namespace BTermDiscovery
             };
 
             Run(procs);
+            if (procs.hevristics == null)
+                return;
+            Directory.CreateDirectory(Path.GetDirectoryName(outDocsLng));
+            Directory.CreateDirectory(inputDir + @"OutputIxnoRo");
             File.WriteAllText(outDocsLng, ToStringLndoc(procs));
             File.WriteAllText(outDocsBow, ToStringBowSpace(procs));
             File.WriteAllText(outHvAtt, ToStringHevrScores(procs));
@@ -103,10 +104,10 @@ namespace BTermDiscovery
             Dictionary<string, Heuristic> heuristicsAll = HeurisitcCalculation.ConstructAll(procs, 
                 procs.bows.docs,
                 procs.BTerms,
-                minDomains: procs.apperMin1EveryDomain,
-                penalizeIfNotAcrossAllDomains: procs.penalizeNotAppearMin1EveryDomain,
+                apperMin1EveryDomain: procs.apperMin1EveryDomain,
+                penalizeNotAppearMin1EveryDomain: procs.penalizeNotAppearMin1EveryDomain,
                 normalizeScores: procs.normalizeScores,
-                outflierSets: procs.oulierSetsOrg);
+                extOutlierSets: procs.oulierSetsOrg);
 
             procs.hevristics = heuristicsAll.Values.ToList();
 
@@ -162,6 +163,7 @@ namespace BTermDiscovery
 
         public static bool RunPreprocess(ProcessingObject procs, bool onlyPreprcess = false)
         {
+            ConsoleRedirect(procs);
             RetrieveDataIfRequired(procs);
             if (string.IsNullOrWhiteSpace(procs.documentSource))
             {
@@ -297,7 +299,7 @@ namespace BTermDiscovery
             ConsoleWriteLine(procs, new string('-', 70));
             ConsoleWriteLine(procs, "Retrieving data...");
 
-            if (setQ.Contains(QueryDB.PM))
+            if (setQ.Contains(QueryDB.PubMed))
                 addedLines = RetrievePM.FetchAllArticles(procs, q.query, q.limitPerSource, 1000, 100, 3, q.label, addedLines, true, sbResult);
 
             return addedLines;
@@ -385,8 +387,9 @@ namespace BTermDiscovery
                 var bTermsToIds = GetBtermIds(procs);
                 if (procs.hevristics != null)
                     foreach (var hvr in procs.hevristics)
-                        foreach (var score in hvr.scores)
+                        for (int s = 0; s < hvr.scores.Length; s++)
                         {
+                            ref var score = ref hvr.scores[s];
                             // Marks each score as positive when its original term id is one of the
                             // current b-terms. This keeps existing heuristic results in line after
                             // the b-term list changes.
@@ -988,7 +991,7 @@ namespace BTermDiscovery
                             int idCountInt = -1;
                             int btermsInt = -1;
 
-                            if (!int.TryParse(idCount, out idCountInt) || (bterms != null && !int.TryParse(bterms, out btermsInt)))
+                            if (!int.TryParse(idCount, out idCountInt) || (!string.IsNullOrEmpty(bterms) && !int.TryParse(bterms, out btermsInt)))
                             {
                                 ConsoleWriteLineOrThrow(procs, "Errors during parsing the outliers string, outlier set name:\"{0}\" (Error 3: not correct format)", validName);
                             }
