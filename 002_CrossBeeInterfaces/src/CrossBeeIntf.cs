@@ -12,7 +12,6 @@ using H = CrossBeeInterfaces.Heurisitcs;
 
 using SmoothInterfaces;
 using SmoothInterfaces.Attributes;
-using SmoothInterfaces.Visualisation;
 using CrossBeeInterfaces;
 using CrossBeeInterfaces.Extensions;
 using CrossBeeInterfaces.Heurisitcs;
@@ -584,7 +583,44 @@ namespace CrossBeeInterfaces
 		[IntfOutput("heur", "#out1", "Applied Heuristics", "heu", Order = 1)]
 		public static H.Heuristics ApplyHeurisitcs(object termDataset, H.Heuristics heuristics)
 		{
-			return new H.Heuristics();
+			ParsedDocList pdata = ParseText((LabeledDataset<string, SparseVector<double>>)termDataset, 0, 0, null, new string[0], new HashSet<string>(), false, 1, 1, 1, null, null);
+			var outlierSets = AllElements(heuristics.Elements).OfType<OutlierHeustistic>().ToDictionary(heur => heur.Name, heur => heur.DocOutlierWeighted);
+			var calculated = HeurisitcCalculation.ConstructAll(null, pdata.docs, new HashSet<string>(), false, false, false, outlierSets);
+			foreach (var heur in heuristics.Elements)
+				ApplyHeurisitc(heur, calculated);
+			return heuristics;
+		}
+
+		private static IEnumerable<IHeurisitc> AllElements(IEnumerable<IHeurisitc> heuristics)
+		{
+			return heuristics.SelectMany(heur => new[] { heur }.Concat(heur is HeustisticList ? AllElements(((HeustisticList)heur).Elements) : new IHeurisitc[0]));
+		}
+
+		private static void ApplyHeurisitc(IHeurisitc heur, Dictionary<string, Heuristic> calculated)
+		{
+			if (heur is StandardHeurisitc)
+				heur.HeuristicCalculation = calculated["hvr:" + ((StandardHeurisitc)heur).Spec];
+			else if (heur is OutlierHeustistic)
+				heur.HeuristicCalculation = calculated[(((OutlierHeustistic)heur).Relative ? "hvr:outFreqRel" : "hvr:outFreq") + heur.Name];
+			else if (heur is HeustisticList)
+			{
+				var elements = ((HeustisticList)heur).Elements;
+				foreach (var element in elements)
+					ApplyHeurisitc(element, calculated);
+				if (heur is EnsembleHeustistic)
+					heur.HeuristicCalculation = HeurisitcCalculation.GenerateEnsembleHevristics(null, elements.Select(elem => elem.HeuristicCalculation).ToList(),
+						new StringBuilder(), heur.Name, calculated.Values.First().scores.Length).Last();
+			}
+		}
+
+		private static Dictionary<string, Heuristic.Statistics> GetStatistics(H.Heuristics heuristics, List<string> bterms)
+		{
+			return heuristics.Elements.Where(heur => heur.HeuristicCalculation != null).ToDictionary(heur => heur.Name, heur =>
+			{
+				var hvr = heur.HeuristicCalculation;
+				return new Heuristic(hvr.dsName, hvr.attrName, hvr.terms, new HashSet<string>(bterms), hvr.scores.Select(score => score.value).ToArray())
+					.GetStatistics(true, Math.Max(100, 2 * bterms.Count + 2), false);
+			});
 		}
 
 		// ----------- ----------- ----------- -----------      Heurisitc:              ----------- ----------- ----------- -----------
@@ -610,7 +646,9 @@ namespace CrossBeeInterfaces
 		[IntfOutput("table", "#out1", "Table", "tbl", Order = 1)]
 		public static object RankTerms(H.Heuristics heuristics)
 		{
-			return null;
+			var hvr = heuristics.Elements.First().HeuristicCalculation;
+			return Heuristic.OrderScoresExact(hvr.scores, true, Heuristic.SameScoreInnerOrdering.originalId)
+				.Select(score => new KeyValuePair<string, double>(hvr.terms[score.orgPos], score.value)).ToList();
 		}
 
 		// ----------- ----------- ----------- -----------     Explore                  ----------- ----------- ----------- -----------
@@ -635,7 +673,7 @@ namespace CrossBeeInterfaces
 		[IntfOutput("roc", "#out1", "ROC curves", "roc", Order = 1)]
 		public static object GetRocCurves(H.Heuristics heuristics, List<string> bterms)
 		{
-			return null;
+			return GetStatistics(heuristics, bterms).ToDictionary(kvp => kvp.Key, kvp => kvp.Value.rocAvg);
 		}
 
 		[IntfMethod("dfad7617-0a42-434a-b2a7-aa9bfe5da22e", typeof(CrossBeeCategories.CrossBee.Evaluation), "Display ROC Curves", "crossbee_widget.png", Order = 16)]
@@ -653,7 +691,7 @@ namespace CrossBeeInterfaces
 		[IntfOutput("perf", "#out1", "Performance Measures", "prf", Order = 1)]
 		public static object GetPerformanceMeasures(H.Heuristics heuristics, List<string> bterms)
 		{
-			return null;
+			return GetStatistics(heuristics, bterms);
 		}
 
 		// ----------- ----------- ----------- -----------           Evaluation         ----------- ----------- ----------- -----------
@@ -665,7 +703,7 @@ namespace CrossBeeInterfaces
 		[IntfOutput("perf", "#out1", "Performance Measures", "prf", Order = 1)]
 		public static object GetViperMeasures(H.Heuristics heuristics, List<string> bterms)
 		{
-			return null;
+			return GetStatistics(heuristics, bterms).ToDictionary(kvp => kvp.Key, kvp => kvp.Value.positiveInFirstN);
 		}
 	}
 }

@@ -18,6 +18,7 @@ namespace LatinoInterfaces
     using SmoothInterfaces.Attributes;
 
     using Category;
+    using DocumentCorpus = Latino.Workflows.TextMining.DocumentCorpus;
 
     [IntfService("aafc7d49-19c4-4365-825f-88bb832c0132", Package = "latino")]
     public static partial class LatinoCF
@@ -384,7 +385,7 @@ namespace LatinoInterfaces
 
         #region Features
         [
-            IntfMethod("ec9955a3-263b-49b4-a0ca-b62598962b76", typeof(DocumentCorpus.Latino), "Extract Feature", "adc_extract_feature_image.png", Order = 3),
+            IntfMethod("ec9955a3-263b-49b4-a0ca-b62598962b76", typeof(Category.DocumentCorpus.Latino), "Extract Feature", "adc_extract_feature_image.png", Order = 3),
             IntfInput("adc", "#in1", "Annotated Document Corpus", "adc", ParamType = ParamType.NoParameter, Required = true, Order = 1),
             IntfInput("featureName", "#in2", "Extracted Feature Name", "str", ParamType = ParamType.Parameter, Required = true, Parameter = true, Order = 2),
             IntfOutput("strings", "#out1", "List of Extracted Features", "str", Order = 1)
@@ -402,7 +403,7 @@ namespace LatinoInterfaces
         }
 
         [
-            IntfMethod("cbae1835-bbea-43f2-b698-dc02ba106462", typeof(DocumentCorpus.Latino), "Add Feature", "adc_add_feature_image.png", Order = 4),
+            IntfMethod("cbae1835-bbea-43f2-b698-dc02ba106462", typeof(Category.DocumentCorpus.Latino), "Add Feature", "adc_add_feature_image.png", Order = 4),
             IntfInput("adc", "#in1", "Annotated Document Corpus", "adc", ParamType = ParamType.NoParameter, Required = true, Order = 1),
             IntfInput("featureValues", "#in2", "Feature Values (Array of Labels)", "str", ParamType = ParamType.NoParameter, Required = true, Order = 2),
             IntfInput("featureName", "#in3", "New Feature Name", "str", ParamType = ParamType.Parameter, Required = true, Default = "feature", Parameter = true, Order = 3),
@@ -431,7 +432,7 @@ namespace LatinoInterfaces
         }
 
         [
-            IntfMethod("fc9ccfaa-a2a9-4aad-a975-3e32c86f3477", typeof(DocumentCorpus.Latino), "Add Computed Feature", "adc_add_feature_image.png", Order = 5),
+            IntfMethod("fc9ccfaa-a2a9-4aad-a975-3e32c86f3477", typeof(Category.DocumentCorpus.Latino), "Add Computed Feature", "adc_add_feature_image.png", Order = 5),
             IntfInput("adc", "#in1", "Annotated Document Corpus", "adc", ParamType = ParamType.NoParameter, Required = true, Order = 1),
             IntfInput("featureName", "#in2", "New Feature Name", "str", ParamType = ParamType.Parameter, Required = true, Default = "feature", Parameter = true, Order = 2),
             IntfInput("featureComputataion", "#in3", "New Feature Computataion", "str", ParamType = ParamType.Parameter, Required = true, Parameter = true, Default = "{feature2:name}{feature3}, {feature1:value}", Order = 3),
@@ -502,7 +503,7 @@ namespace LatinoInterfaces
         }
 
         [
-            IntfMethod("a708874c-9ad2-45d6-9657-5fb3dd095688", typeof(DocumentCorpus.Latino), "Split", "adc_split_image.png", Order = 7),
+            IntfMethod("a708874c-9ad2-45d6-9657-5fb3dd095688", typeof(Category.DocumentCorpus.Latino), "Split", "adc_split_image.png", Order = 7),
             IntfInput("adc", "#in1", "Annotated Document Corpus", "adc", ParamType = ParamType.NoParameter, Required = true, Order = 1),
             IntfInput("featureCondition", "#in2", "Feature Condition", "str", ParamType = ParamType.Parameter, Required = true, Parameter = true, Order = 2),
             IntfInput("discardFilteredOut", "#in3", "Discard The Rest (The Filtered Out)", "bol", ParamType = ParamType.Bool, Required = true, Parameter = true, Default = false, Order = 3),

@@ -14,15 +14,21 @@ namespace Latino
         void Save(BinarySerializer writer);
     }
 
-    public interface ICloneable<T>
-    {
-        T Clone();
-    }
-
     public class ArrayList<T> : List<T>
     {
         public ArrayList() { }
         public ArrayList(IEnumerable<T> items) : base(items) { }
+
+        public class ReadOnly : IEnumerable<T>
+        {
+            private readonly ArrayList<T> mList;
+            public ReadOnly(ArrayList<T> list) { mList = list; }
+            public int Count { get { return mList.Count; } }
+            public T this[int index] { get { return mList[index]; } }
+            public ArrayList<T> GetWritableCopy() { return new ArrayList<T>(mList); }
+            public IEnumerator<T> GetEnumerator() { return mList.GetEnumerator(); }
+            IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+        }
 
         /// <summary>Copies the list and every element that can be deep-cloned.</summary>
         public ArrayList<T> DeepClone()
