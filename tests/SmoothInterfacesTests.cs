@@ -41,6 +41,8 @@ namespace Tests
     {
         static readonly string Exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SmoothInterfaces.exe");
         static readonly string Dll = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Tests.dll");
+        static readonly string CrossBeeDll = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CrossBeeInterfaces.dll");
+        static readonly string LatinoDll = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LatinoInterfaces.dll");
 
         static string Run(string dir, params string[] args)
         {
@@ -60,14 +62,15 @@ namespace Tests
         public void ClowdFlowsJsonWritesValidJsonWithEveryElement()
         {
             var dir = TempDir();
-            Run(dir, "ClowdFlowsJson", Dll);
+            Run(dir, "ClowdFlowsJson", LatinoDll);
             var items = (object[])new JavaScriptSerializer().DeserializeObject(File.ReadAllText(Path.Combine(dir, "package_data.json")));
             var models = items.Select(i => (string)((Dictionary<string, object>)i)["model"]).ToList();
-            Assert.Equal(2, models.Count(m => m == "workflows.category"));
-            Assert.Equal(4, models.Count(m => m == "workflows.abstractwidget"));
-            Assert.Equal(2, models.Count(m => m == "workflows.abstractoption"));
-            Assert.Equal(6, models.Count(m => m == "workflows.abstractinput"));
-            Assert.Equal(3, models.Count(m => m == "workflows.abstractoutput"));
+            var tree = AssemblyParser.Parse(typeof(LatinoInterfaces.LatinoCF).Assembly, null);
+            Assert.Equal(tree.AllCategories.Count, models.Count(m => m == "workflows.category"));
+            Assert.Equal(tree.AllMethods.Count, models.Count(m => m == "workflows.abstractwidget"));
+            Assert.Equal(tree.AllInputs.Count, models.Count(m => m == "workflows.abstractinput"));
+            Assert.Equal(tree.AllOutputs.Count, models.Count(m => m == "workflows.abstractoutput"));
+            Assert.Contains(items, i => (string)((Dictionary<string, object>)((Dictionary<string, object>)i)["fields"])["name"] == "Display Table");
         }
 
         [Fact]
@@ -86,20 +89,26 @@ namespace Tests
         public void ClowdFlowsWritesBothFiles()
         {
             var dir = TempDir();
-            Run(dir, "clowdflows", Dll);
-            Assert.True(File.Exists(Path.Combine(dir, "package_data.json")));
-            Assert.True(File.Exists(Path.Combine(dir, "library.py")));
+            Run(dir, "clowdflows", CrossBeeDll);
+            var json = File.ReadAllText(Path.Combine(dir, "package_data.json"));
+            var py = File.ReadAllText(Path.Combine(dir, "library.py"));
+            foreach (var method in typeof(CrossBeeInterfaces.CrossBeeIntf).GetMethods().Where(m => m.GetCustomAttributes(typeof(IntfMethodAttribute), false).Any()))
+            {
+                Assert.Contains(((IntfMethodAttribute)method.GetCustomAttributes(typeof(IntfMethodAttribute), false)[0]).Uid, json);
+                Assert.Contains("WsDefCrossBeeIntf." + method.Name + "(", py);
+            }
+            Assert.Contains("\"name\": \"Evaluation\"", json);
         }
 
         [Fact]
         public void WebServiceWritesWrapperWithoutDeclarations()
         {
             var dir = TempDir();
-            Run(dir, "WebService", Dll);
+            Run(dir, "WebService", LatinoDll);
             var cs = File.ReadAllText(Path.Combine(dir, "webservice.cs"));
-            Assert.Contains("public static class WsDefTestWidgets", cs);
-            Assert.Contains("public static System.Int32 Add(System.Int32 a, System.String mode, System.Int32 b) {", cs);
-            Assert.DoesNotContain(" Show(", cs);
+            Assert.Contains("public static class WsDefLatinoCF", cs);
+            Assert.Contains("public static System.Collections.Generic.List<System.Int32> GenerateIntegerRange(System.Int32 start, System.Int32 stop, System.Int32 step) {", cs);
+            Assert.DoesNotContain("ShowTable_PYTHON", cs);
         }
 
         [Fact]

@@ -584,7 +584,7 @@ namespace CrossBeeInterfaces
 		public static H.Heuristics ApplyHeurisitcs(object termDataset, H.Heuristics heuristics)
 		{
 			ParsedDocList pdata = ParseText((LabeledDataset<string, SparseVector<double>>)termDataset, 0, 0, null, new string[0], new HashSet<string>(), false, 1, 1, 1, null, null);
-			var outlierSets = AllElements(heuristics.Elements).OfType<OutlierHeustistic>().ToDictionary(heur => heur.Name, heur => heur.DocOutlierWeighted);
+			var outlierSets = AllElements(heuristics.Elements).OfType<OutlierHeustistic>().GroupBy(heur => heur.Name).ToDictionary(heurs => heurs.Key, heurs => heurs.First().DocOutlierWeighted);
 			var calculated = HeurisitcCalculation.ConstructAll(null, pdata.docs, new HashSet<string>(), false, false, false, outlierSets);
 			foreach (var heur in heuristics.Elements)
 				ApplyHeurisitc(heur, calculated);

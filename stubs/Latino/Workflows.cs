@@ -61,10 +61,10 @@ namespace Latino.Workflows.TextMining
         public string Text { get; }
         public Features Features { get; } = new Features();
 
-        /// <summary>Blocks of the given annotation; each document has one "TextBlock" annotation over its whole text.</summary>
+        /// <summary>Blocks of the given annotation; each document has one "TextBlock" annotation over its whole text, with the document's features.</summary>
         public TextBlock[] GetAnnotatedBlocks(string annotation)
         {
-            return annotation == "TextBlock" ? new[] { new TextBlock(Text, 0, Text.Length, new Features()) } : new TextBlock[0];
+            return annotation == "TextBlock" ? new[] { new TextBlock(Text, 0, Text.Length, Features) } : new TextBlock[0];
         }
 
         public object Clone()
