@@ -144,9 +144,10 @@ namespace Tests
         {
             var procs = RunCorpus();
             Program.ChangeBterms(procs, "magnesium");
-            var id = procs.bows.termToId["magnesium"];
             Assert.All(procs.hevristics, h => Assert.Equal(1, h.scores.Count(s => s.positive)));
-            Assert.All(procs.hevristics, h => Assert.True(h.scores.Single(s => s.positive).orgPos == id));
+            Assert.All(procs.hevristics, h => Assert.Equal("magnesium", h.terms[h.scores.Single(s => s.positive).orgPos]));
+            Program.ChangeBterms(procs, "platelet aggreg");
+            Assert.All(procs.hevristics, h => Assert.Equal("platelet_aggreg", h.terms[h.scores.Single(s => s.positive).orgPos]));
         }
     }
 }

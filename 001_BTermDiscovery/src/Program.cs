@@ -390,10 +390,10 @@ namespace BTermDiscovery
                         for (int s = 0; s < hvr.scores.Length; s++)
                         {
                             ref var score = ref hvr.scores[s];
-                            // Marks each score as positive when its original term id is one of the
-                            // current b-terms. This keeps existing heuristic results in line after
-                            // the b-term list changes.
-                            if (bTermsToIds.Contains(score.orgPos))
+                            // Marks each score as positive when its term is one of the current
+                            // b-terms. This keeps existing heuristic results in line after the
+                            // b-term list changes.
+                            if (procs.BTerms.Contains(hvr.terms[score.orgPos]))
                                 score.positive = true;
                             else
                                 score.positive = false;
@@ -628,8 +628,8 @@ namespace BTermDiscovery
             FileStream fileStream = new FileStream(tempFileName, FileMode.Create);
             StreamWriter sb = new StreamWriter(fileStream);
 
-            HashSet<int> markedBTermIds = GetBtermIds(procs);
             string[] terms = procs.bowSpace.Words.Select(wrd => wrd.MostFrequentForm).ToArray();
+            HashSet<int> markedBTermIds = new HashSet<int>(terms.Select((term, id) => new { term, id }).Where(t => markedBTerms.Contains(t.term)).Select(t => t.id));
             int termCount = terms.Length;
             int markedBtCount = markedBTermIds.Count;
             int docCount = procs.bowVectors.Count;

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Web;
 using System.Web.Script.Serialization;
 using BTermServices.Controllers;
-using Latino.WebMiningPipeline;
-using Latino.WebMining;
 
 namespace BTermServices
 {

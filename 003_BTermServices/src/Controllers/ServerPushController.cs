@@ -6,7 +6,7 @@ namespace BTermServices.Controllers
     using System.Web;
     using System.Web.Mvc;
 
-    using ServerPushServer;
+    using static ServerPushServer;
 
     /// <summary>
     /// ControllerZaServerPushTexTercase.

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Web;
 using System.Web.Mvc;
 using BTermServices.Models;
-using Latino.Visualization.DataOutput;
 using Latino.TextMining;
 using Latino;
 using System.IO;
@@ -128,7 +127,7 @@ namespace BTermServices.Controllers
             IStemmer stemmer;
             TextMiningUtils.GetLanguageTools(Language.English, out stopWords, out stemmer);
             UnicodeTokenizer tokenizer = new UnicodeTokenizer() { MinTokenLen = 2, Filter = TokenizerFilter.AlphabeticNumericUnderscore };
-            string [] lines = (File.ReadAllLines(file));
+            string [] lines = (System.IO.File.ReadAllLines(file));
             proc.ProgressText = "File lodaed, preparing data structures for preprocessing";
             proc.ProgressPerc = 20 ;
             BowSpace bowSpace = new BowSpace();

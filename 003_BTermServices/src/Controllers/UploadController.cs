@@ -204,7 +204,7 @@ namespace BTermServices.Controllers
             var proc = Process.GetNewUniqieProcess(procObj);
             proc.ProgressText = "initializing";
             DateTime dtStart = DateTime.Now;
-            Action<string> progressText = (msg) => proc.ProgressText = msg;
+            Action<string> progressText = (text) => proc.ProgressText = text;
             Action<double> progress = (percent) =>
             {
                 proc.ProgressPerc = percent * 100.0;

@@ -1,0 +1,1 @@
+<%@ Application Inherits="BTermServices.MvcApplication" Language="C#" %>

@@ -1,0 +1,32 @@
+#!/usr/bin/env bash
+# Starts the web application on 127.0.0.1: Debian's fastcgi-mono-server4 behind Debian's nginx.
+#   start.sh [port]        builds the site if needed and serves it on http://127.0.0.1:<port>/ (default 8080)
+#   start.sh stop [port]   stops it
+set -eu
+cd "$(dirname "$0")"
+SITE=$(pwd)
+if [ "${1:-}" = stop ]; then STOP=1; shift; else STOP=0; fi
+PORT=${1:-${BTERM_PORT:-8080}}
+FCGIPORT=$((PORT + 1000))
+RUN=/tmp/bterm-web-$PORT
+
+stop() {
+  [ -f "$RUN/nginx.pid" ] && kill "$(cat "$RUN/nginx.pid")" 2>/dev/null || true
+  [ -f "$RUN/fastcgi.pid" ] && kill "$(cat "$RUN/fastcgi.pid")" 2>/dev/null || true
+  rm -f "$RUN"/*.pid
+}
+if [ $STOP = 1 ]; then stop; echo "stopped"; exit 0; fi
+stop
+
+[ -f bin/BTermServices.dll ] || dotnet build BTermServices.csproj
+mkdir -p "$RUN" App_Data/Temp Uploads
+sed -e "s|SITEROOT|$SITE|g; s|RUNDIR|$RUN|g; s|FCGIPORT|$FCGIPORT|g; s|PORT|$PORT|g" nginx.conf.template > "$RUN/nginx.conf"
+nohup fastcgi-mono-server4 /applications=/:"$SITE"/ /socket=tcp:127.0.0.1:$FCGIPORT > "$RUN/fastcgi.log" 2>&1 &
+echo $! > "$RUN/fastcgi.pid"
+nginx -c "$RUN/nginx.conf"
+for i in $(seq 1 60); do
+  if [ "$(curl -s -o /dev/null -w "%{http_code}" "http://127.0.0.1:$PORT/Error")" = 404 ]; then echo "serving http://127.0.0.1:$PORT/ (stop: $0 stop $PORT)"; exit 0; fi
+  sleep 1
+done
+echo "the site did not answer; see $RUN/fastcgi.log" >&2
+exit 1
