@@ -25,7 +25,7 @@ nohup fastcgi-mono-server4 /applications=/:"$SITE"/ /socket=tcp:127.0.0.1:$FCGIP
 echo $! > "$RUN/fastcgi.pid"
 nginx -c "$RUN/nginx.conf"
 for i in $(seq 1 60); do
-  if [ "$(curl -s -o /dev/null -w "%{http_code}" "http://127.0.0.1:$PORT/Error")" = 404 ]; then echo "serving http://127.0.0.1:$PORT/ (stop: $0 stop $PORT)"; exit 0; fi
+  if [ "$(curl -s -o /dev/null -w "%{http_code}" "http://127.0.0.1:$PORT/Error/Error")" = 404 ]; then echo "serving http://127.0.0.1:$PORT/ (stop: $0 stop $PORT)"; exit 0; fi
   sleep 1
 done
 echo "the site did not answer; see $RUN/fastcgi.log" >&2
