@@ -140,6 +140,28 @@ namespace Tests
         }
 
         [Fact]
+        public void BtermFrequenciesAndAttributeFiles()
+        {
+            var procs = RunCorpus();
+            var freqs = Program.GetBtermFrequencies(procs, new[] { "serotonin", "nothing" });
+            Assert.Equal(4, freqs["serotonin"]);
+            Assert.Equal(0, freqs["nothing"]);
+            var file = Path.GetTempFileName();
+            Program.ToStringBowSpaceAttributed(procs, procs.BTerms, false, false, file, false);
+            var lines = File.ReadAllLines(file);
+            Assert.Equal(3 + 8, lines.Length);
+            Assert.StartsWith("id\tc_l_a_s_s\ttitle\t", lines[0]);
+            Assert.StartsWith("d\td\td\tc\tc", lines[1]);
+            Assert.StartsWith("ignore\tclass\tignore\t\t", lines[2]);
+            var serotonin = lines[0].Split('\t').ToList().IndexOf("serotonin");
+            Assert.Matches("^0\\.\\d{8}$", lines[3].Split('\t')[serotonin]);
+            Assert.Equal("0", lines[4].Split('\t')[serotonin]);
+            Program.ToStringBowSpaceAttributed(procs, procs.BTerms, true, false, file, true);
+            lines = File.ReadAllLines(file);
+            Assert.Equal(new[] { "id\tc_l_a_s_s\ttitle\tBTerm_serotonin", "d\td\td\td", "ignore\tclass\tignore\tmeta", "0\tA\tnoTitle\t1", "1\tA\tnoTitle\t0" }, lines.Take(5));
+        }
+
+        [Fact]
         public void ChangeBtermsRemarksScores()
         {
             var procs = RunCorpus();
