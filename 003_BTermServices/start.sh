@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
 # Starts the web application on 127.0.0.1: Debian's fastcgi-mono-server4 behind Debian's nginx.
-#   start.sh [port]        builds the site if needed and serves it on http://127.0.0.1:<port>/ (default 8080)
-#   start.sh stop [port]   stops it
+#   start.sh [port]        builds the site if needed and serves it on http://127.0.0.1:<port>/ (default 8080);
+#                          also starts the PubMed stand-in (stubs/PubMed) at the port of Web.config's PubMedServiceAddress
+#   start.sh stop [port]   stops them
 set -eu
 cd "$(dirname "$0")"
 SITE=$(pwd)
@@ -11,9 +12,14 @@ FCGIPORT=$((PORT + 1000))
 RUN=/tmp/bterm-web-$PORT
 
 stop() {
-  [ -f "$RUN/nginx.pid" ] && kill "$(cat "$RUN/nginx.pid")" 2>/dev/null || true
-  [ -f "$RUN/fastcgi.pid" ] && kill "$(cat "$RUN/fastcgi.pid")" 2>/dev/null || true
-  rm -f "$RUN"/*.pid
+  for name in pubmed nginx fastcgi; do
+    [ -f "$RUN/$name.pid" ] || continue
+    pid=$(cat "$RUN/$name.pid")
+    kill "$pid" 2>/dev/null || true
+    for i in $(seq 1 50); do kill -0 "$pid" 2>/dev/null || break; sleep 0.1; done
+    kill -9 "$pid" 2>/dev/null || true
+    rm -f "$RUN/$name.pid"
+  done
 }
 if [ $STOP = 1 ]; then stop; echo "stopped"; exit 0; fi
 stop
@@ -21,6 +27,13 @@ stop
 [ -f bin/BTermServices.dll ] || dotnet build BTermServices.csproj
 mkdir -p "$RUN" App_Data/Temp Uploads
 sed -e "s|SITEROOT|$SITE|g; s|RUNDIR|$RUN|g; s|FCGIPORT|$FCGIPORT|g; s|PORT|$PORT|g" nginx.conf.template > "$RUN/nginx.conf"
+PUBMED=../stubs/PubMed/bin/Debug/net48/PubMedStandIn.exe
+PMPORT=$(grep -o 'PubMedServiceAddress" value="http://127.0.0.1:[0-9]*' Web.config | grep -o '[0-9]*$')
+[ -f $PUBMED ] || dotnet build ../stubs/PubMed/PubMedStandIn.csproj
+if ! curl -s -o /dev/null "http://127.0.0.1:$PMPORT/"; then
+  nohup mono $PUBMED "$PMPORT" > "$RUN/pubmed.log" 2>&1 &
+  echo $! > "$RUN/pubmed.pid"
+fi
 nohup fastcgi-mono-server4 /applications=/:"$SITE"/ /socket=tcp:127.0.0.1:$FCGIPORT > "$RUN/fastcgi.log" 2>&1 &
 echo $! > "$RUN/fastcgi.pid"
 nginx -c "$RUN/nginx.conf"

@@ -153,7 +153,7 @@ namespace BTermDiscovery
                     }
 
                     idsToFetch = Math.Min(limitRecords, count);
-                    reportText(string.Format("    Retrieved {0} of {1} Pubmed Ids", all_pmids.Count + 1, idsToFetch));
+                    reportText(string.Format("    Retrieved {0} of {1} Pubmed Ids", all_pmids.Count, idsToFetch));
                     reportProgress(relFullRecords * all_pmids.Count / idsToFetch);
                     retStart += maxIdsPerOnce;
                 }

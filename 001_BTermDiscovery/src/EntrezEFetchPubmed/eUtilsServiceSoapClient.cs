@@ -8,6 +8,7 @@ namespace BTermDiscovery.EntrezEFetchPubmed
     public interface eUtilsServiceSoap
     {
         [OperationContract(Action = "efetch", ReplyAction = "*")]
+        [XmlSerializerFormat]
         run_eFetchResponse run_eFetch(run_eFetchRequest request);
     }
 

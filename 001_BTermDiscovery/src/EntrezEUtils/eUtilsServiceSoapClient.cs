@@ -9,6 +9,7 @@ namespace BTermDiscovery.EntrezEUtils
     public interface eUtilsServiceSoap
     {
         [OperationContract(Action = "esearch", ReplyAction = "*")]
+        [XmlSerializerFormat]
         run_eSearchResponse run_eSearch(run_eSearchRequest request);
     }
 
