@@ -258,7 +258,7 @@ namespace BTermServices.Controllers
             {
                 JavaScriptSerializer serializer = new JavaScriptSerializer();
                 dataObject = serializer.Deserialize<object>(
-                                    System.IO.File.ReadAllText(@"C:\Data\Dokumenti\Programiranje\ASP.NET.2010\BTermServices\BTermServices\Content\Scripts\d3\data\flare.json"));
+                                    System.IO.File.ReadAllText(Server.MapPath("~/Content/Scripts/d3/data/flare.json")));
             }
             else
             {

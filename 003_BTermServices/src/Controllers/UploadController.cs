@@ -215,7 +215,7 @@ namespace BTermServices.Controllers
             Func<bool> cancelAction = () => proc.Cancel;
 
             var outData = new StringBuilder();
-            int count = RetrievePM.FetchAllArticles(null, query, num, 2000, 100, 3, "PM", 0, true, outData,
+            int count = RetrievePM.FetchAllArticles(null, query, num, 2000, 100, 3, label, 0, true, outData,
                 progress, progressText, cancelAction);
             if (count > 0)
             {
