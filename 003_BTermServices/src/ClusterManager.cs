@@ -325,14 +325,6 @@ namespace BTermServices
                     return;
                 loopCluster = loopCluster.parent;
             }
-            loopCluster = targetCluster;
-            // The union is pushed into the target and every ancestor of it, so each ancestor's
-            // docs stays a superset of its children's docs.
-            while (loopCluster != null)
-            {
-                loopCluster.docs = new HashSet<int>(loopCluster.docs.Union(docs));
-                loopCluster = loopCluster.parent;
-            }
             // A target with no children first gets a placeholder that stands for its own former
             // documents. Without it, the merged children would make up the target's entire area.
             if (targetCluster.childs.Count == 0)
@@ -350,6 +342,14 @@ namespace BTermServices
                 clus.docs = new HashSet<int>();
                 clus.docs.Add(docs.Count);
                 targetCluster.childs.Add(clus);
+            }
+            loopCluster = targetCluster;
+            // The union is pushed into the target and every ancestor of it, so each ancestor's
+            // docs stays a superset of its children's docs.
+            while (loopCluster != null)
+            {
+                loopCluster.docs = new HashSet<int>(loopCluster.docs.Union(docs));
+                loopCluster = loopCluster.parent;
             }
             targetCluster.childs.AddRange(childs);
             childs.ForEach((child) => child.parent = targetCluster);
