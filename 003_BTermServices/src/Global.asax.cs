@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Routing;
@@ -41,6 +42,8 @@ namespace BTermServices
             ModelBinders.Binders[typeof(TextExplorerModel)] = new TextExplorerBinder();
             
             RegisterRoutes(RouteTable.Routes);
+            foreach (var route in RouteTable.Routes.OfType<Route>().Where(route => route.RouteHandler is MvcRouteHandler))
+                route.RouteHandler = new ReadOnlySessionRouteHandler();
         }
 
         protected void Session_Start()
