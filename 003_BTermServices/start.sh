@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
 # Starts the web application on 127.0.0.1: Debian's fastcgi-mono-server4 behind Debian's nginx.
 #   start.sh [port]        builds the site if needed and serves it on http://127.0.0.1:<port>/ (default 8080);
-#                          also starts the PubMed stand-in (stubs/PubMed) at the port of Web.config's PubMedServiceAddress
+#                          also starts the PubMed stand-in (stubs/PubMed) at the port of Web.config's PubMedServiceAddress,
+#                          and Debian's PostgreSQL with the SQL Server stand-in (stubs/SqlServer) on 127.0.0.1:1433
 #   start.sh stop [port]   stops them
 set -eu
 cd "$(dirname "$0")"
@@ -12,7 +13,7 @@ FCGIPORT=$((PORT + 1000))
 RUN=/tmp/bterm-web-$PORT
 
 stop() {
-  for name in pubmed nginx fastcgi; do
+  for name in sqlserver pubmed nginx fastcgi; do
     [ -f "$RUN/$name.pid" ] || continue
     pid=$(cat "$RUN/$name.pid")
     kill "$pid" 2>/dev/null || true
@@ -27,6 +28,16 @@ stop
 [ -f bin/BTermServices.dll ] || dotnet build BTermServices.csproj
 mkdir -p "$RUN" App_Data/Temp Uploads
 sed -e "s|SITEROOT|$SITE|g; s|RUNDIR|$RUN|g; s|FCGIPORT|$FCGIPORT|g; s|PORT|$PORT|g" nginx.conf.template > "$RUN/nginx.conf"
+listening() { (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null; }
+SQLSERVER=../stubs/SqlServer/bin/Debug/net48/SqlServerStandIn.exe
+[ -f $SQLSERVER ] || dotnet build ../stubs/SqlServer/SqlServerStandIn.csproj
+if ! listening 1433; then
+  if ! listening 5432; then pg_ctlcluster "$(ls /etc/postgresql | tail -1)" main start; fi
+  su postgres -c "psql -q -c \"ALTER USER postgres PASSWORD 'postgres'\"" >/dev/null
+  nohup mono $SQLSERVER 1433 > "$RUN/sqlserver.log" 2>&1 &
+  echo $! > "$RUN/sqlserver.pid"
+  for i in $(seq 1 30); do listening 1433 && break; sleep 1; done
+fi
 PUBMED=../stubs/PubMed/bin/Debug/net48/PubMedStandIn.exe
 PMPORT=$(grep -o 'PubMedServiceAddress" value="http://127.0.0.1:[0-9]*' Web.config | grep -o '[0-9]*$')
 [ -f $PUBMED ] || dotnet build ../stubs/PubMed/PubMedStandIn.csproj
