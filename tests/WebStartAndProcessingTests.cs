@@ -88,7 +88,7 @@ namespace Tests
             var missing = client.GetAsync("no/such/page").Result;
             Assert.Equal(HttpStatusCode.NotFound, missing.StatusCode);
             Assert.Contains("The page '/no/such/page' does not exist.", missing.Content.ReadAsStringAsync().Result);
-            Assert.Contains("CrossBee ranks the terms", WebSiteFixture.Get(client, "Documents/Index"));
+            Assert.Contains("CrossBee ranks the terms", WebSiteFixture.Get(client, "Documents"));
             Assert.Contains("No processing has run in this session", WebSiteFixture.Get(client, "Home/Finished"));
         }
     }

@@ -15,6 +15,8 @@ namespace BTermServices
         {
             // Keeps handler requests such as trace.axd out of MVC routing.
             routes.IgnoreRoute("{resource}.axd/{*pathInfo}");
+            // The documentation page is Documents/Index; the default action of the other controllers is Start.
+            routes.MapRoute("Documents", "Documents", new { controller = "Documents", action = "Index" });
             routes.MapRoute(
                 "Default", // Route name
                 "{controller}/{action}/{id}", // URL with parameters
