@@ -52,7 +52,7 @@ namespace BTermDiscovery
             Run(procs);
             if (procs.hevristics == null)
                 return;
-            Directory.CreateDirectory(Path.GetDirectoryName(outDocsLng));
+            Directory.CreateDirectory(inputDir + @"Output");
             Directory.CreateDirectory(inputDir + @"OutputIxnoRo");
             File.WriteAllText(outDocsLng, ToStringLndoc(procs));
             File.WriteAllText(outDocsBow, ToStringBowSpace(procs));
@@ -384,7 +384,6 @@ namespace BTermDiscovery
             procs.BTerms = SplitStringLower(bTerms, true);
             if (procs.hevristics != null && procs.hevristics.Count() > 0)
             {
-                var bTermsToIds = GetBtermIds(procs);
                 if (procs.hevristics != null)
                     foreach (var hvr in procs.hevristics)
                         for (int s = 0; s < hvr.scores.Length; s++)

@@ -72,7 +72,7 @@ namespace Latino
     }
 
     /// <summary>Sparse vector: index/value pairs kept sorted by index.</summary>
-    public class SparseVector<T> : IEnumerable<IdxDat<T>>, ISerializable
+    public class SparseVector<T> : IEnumerable<IdxDat<T>>, ISerializable, ICloneable
     {
         private ArrayList<int> mIdx = new ArrayList<int>();
         private ArrayList<T> mDat = new ArrayList<T>();
@@ -133,6 +133,8 @@ namespace Latino
             return clone;
         }
 
+        object ICloneable.Clone() { return Clone(); }
+
         public IEnumerator<IdxDat<T>> GetEnumerator()
         {
             for (int i = 0; i < mIdx.Count; i++) yield return new IdxDat<T>(mIdx[i], mDat[i]);
@@ -162,9 +164,7 @@ namespace Latino
         public static T Clone<T>(T item)
         {
             object o = item;
-            if (o is SparseVector<double> sv) return (T)(object)sv.Clone();
-            if (o is ICloneable c) return (T)c.Clone();
-            return item;
+            return o is ICloneable c ? (T)c.Clone() : item;
         }
     }
 
