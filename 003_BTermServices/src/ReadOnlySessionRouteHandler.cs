@@ -20,9 +20,9 @@ namespace BTermServices
 
         protected override IHttpHandler GetHttpHandler(RequestContext requestContext)
         {
-            var handler = base.GetHttpHandler(requestContext);
             bool hasSession = requestContext.HttpContext.Request.Cookies["ASP.NET_SessionId"] != null;
-            return hasSession && GetSessionStateBehavior(requestContext) == SessionStateBehavior.ReadOnly ? new ReadOnlySessionMvcHandler(requestContext) : handler;
+            return hasSession && GetSessionStateBehavior(requestContext) == SessionStateBehavior.ReadOnly
+                ? new ReadOnlySessionMvcHandler(requestContext) : base.GetHttpHandler(requestContext);
         }
     }
 }
