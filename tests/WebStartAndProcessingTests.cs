@@ -82,6 +82,30 @@ namespace Tests
         }
 
         [Fact]
+        public void RerunPreprocessOnlyEmptyOutliersAndUnreadableStyles()
+        {
+            var client = WebSiteFixture.NewSession();
+            Post(client, new Dictionary<string, string> { { "LocalFile", MigMag }, { "MinFrequency", "2" }, { "NGram", "2" }, { "OnlyPreprocess", "true" } });
+            int lastId;
+            WebSiteFixture.PollToEnd(client, out lastId);
+            Assert.Equal("", WebSiteFixture.Get(client, "Home/DownloadOutlierFile"));
+            var finished = WebSiteFixture.Get(client, "Home/Finished");
+            Assert.Contains("Home/DownloadBowFile", finished);
+            Assert.DoesNotContain("Home/DownloadHvr", finished);
+            Assert.DoesNotContain("Home/DownloadOutliers", finished);
+            // a second run without a new file processes the previous one again
+            Post(client, new Dictionary<string, string> { { "MinFrequency", "2" }, { "NGram", "2" }, { "OnlyPreprocess", "true" } });
+            Assert.Contains("File Documents.txt uploaded!", WebSiteFixture.PollToEnd(client, out lastId));
+
+            var settings = new FormUrlEncodedContent(new Dictionary<string, string> { { "Colors.BestColor1", "blue" }, { "BestFontSize", "" }, { "Submit", "Save" } });
+            Assert.Equal(HttpStatusCode.OK, client.PostAsync("Home/DisplaySettingsSubmit", settings).Result.StatusCode);
+            var page = WebSiteFixture.Get(client, "Home/DisplaySettings");
+            Assert.Contains(".domain1 { background: #FFE4E1; }", page);
+            Assert.Matches(@"\.n1s10 \{\s+font-weight: 700; \}", page);
+            Assert.Contains(".n2s10 { color: #", page);
+        }
+
+        [Fact]
         public void UnknownPagesGiveTheErrorPage()
         {
             var client = WebSiteFixture.NewSession(true);

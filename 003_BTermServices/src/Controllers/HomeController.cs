@@ -329,7 +329,8 @@ namespace BTermServices.Controllers
     {
       string content = Program.ToStringOutliers(sessData.ProcObj);
 
-      FileResult fr = new FileContentResult(System.Text.Encoding.UTF8.GetBytes(content), "text/plain");
+      // A stream result: Mono's response stream throws on the empty write of an empty FileContentResult.
+      FileResult fr = new FileStreamResult(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(content)), "text/plain");
       fr.FileDownloadName = "documents.bow.txt";
       return fr;
     }

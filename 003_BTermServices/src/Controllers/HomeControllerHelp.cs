@@ -206,6 +206,7 @@ namespace BTermServices.Controllers
         nGram = model.NGram,
         stemmer = model.Stemmer,
         documentSource = documentSource,
+        documentFileName = filename,
         outliers = GetOutliersFileString(model, ensDefinition).ToString(),
         ensembleDefin = ensDefinition,
         stopwords = model.Stopwords,
