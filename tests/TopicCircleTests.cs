@@ -30,10 +30,11 @@ namespace Tests
             return text == "" ? null : Json.DeserializeObject(text);
         }
 
-        /// <summary>Long-polls for this client until a message satisfies the condition.</summary>
+        /// <summary>Long-polls for this client until a message satisfies the condition, for up to two minutes.</summary>
         static Dictionary<string, object> WaitFor(HttpClient client, Dictionary<string, object> reg, Func<Dictionary<string, object>, bool> condition)
         {
-            for (int i = 0; i < 30; i++)
+            var deadline = DateTime.Now.AddMinutes(2);
+            while (DateTime.Now < deadline)
             {
                 var reply = Obj(Post(client, "ServerPush/ServerPush", "clientId", (string)reg["clientId"], "lastRecievedId", reg["lastSendId"].ToString()));
                 foreach (Dictionary<string, object> m in Arr(reply["serverPushMessages"]))
@@ -126,6 +127,22 @@ namespace Tests
             Assert.Equal(new[] { "x.txt", "x.txt(1)" }, map.Keys.ToArray());
             Assert.Equal(Path.Combine(dir, "S1_20_x.txt"), map["x.txt(1)"]);
             Assert.Equal(new[] { Path.Combine(dir, "S1_10_x.txt") }, UploadController.MapFiles(new[] { "x.txt", "y.txt" }, dir, "S1"));
+        }
+
+        [Fact]
+        public void UploadedFilesAnswerUnderTheirOwnNames()
+        {
+            var client = WebSiteFixture.NewSession();
+            WebSiteFixture.Get(client, "TopicCircle");
+            var names = new[] { "zulu.txt", "alpha.txt", "mike.txt", "beta.txt" };
+            foreach (var name in names)
+            {
+                var form = new MultipartFormDataContent();
+                form.Add(new StringContent(name), "file", name);
+                client.PostAsync("Upload/AjaxUpload", form).Wait();
+            }
+            foreach (var name in names)
+                Assert.Equal(name, client.GetStringAsync("Upload/DownloadFile?fileName=" + name).Result);
         }
 
         [Fact]
