@@ -85,8 +85,14 @@ namespace Tests
             var heuristics = CrossBeeIntf.CombineHeuristics(new List<Heuristics> {
                 CrossBeeIntf.ConstructStandardHeurisitc("", StandardHeurisitc.Specification.freqTerm),
                 Outliers(),
-                CrossBeeIntf.ConstructEnsembleHeuristics("ens", new List<Heuristics> { CrossBeeIntf.ConstructStandardHeurisitc("", StandardHeurisitc.Specification.tfidfSum), Outliers() }) });
+                CrossBeeIntf.ConstructEnsembleHeuristics("ens", new List<Heuristics> { CrossBeeIntf.ConstructStandardHeurisitc("", StandardHeurisitc.Specification.tfidfSum), Outliers() }),
+                CrossBeeIntf.ConstructCalculatedHeuristics("calc", CalculatedHeustistic.Calculation.Sum, new List<Heuristics> { CrossBeeIntf.ConstructStandardHeurisitc("", StandardHeurisitc.Specification.freqTerm), Outliers() }) });
             var applied = CrossBeeIntf.ApplyHeurisitcs(ds, heuristics);
+            // the calculated sum: each element's scores over their L1 length, halved, added
+            var freq = applied.Elements[0].HeuristicCalculation.scores.Select(s => s.value).ToArray();
+            var outl = applied.Elements[1].HeuristicCalculation.scores.Select(s => s.value).ToArray();
+            var sum = freq.Select((f, i) => (f / freq.Sum() + outl[i] / outl.Sum()) / 2).ToArray();
+            Assert.Equal(sum, applied.Elements[3].HeuristicCalculation.scores.Select(s => s.value), (a, b) => Math.Abs(a - b) < 1e-12);
             Assert.All(applied.Elements, h => Assert.NotNull(h.HeuristicCalculation));
             Assert.Equal("ens_VotesAndPos_1/3_OfAllTerms", applied.Elements[2].HeuristicCalculation.attrName);
             var ranked = (List<KeyValuePair<string, double>>)CrossBeeIntf.RankTerms(applied);
@@ -98,7 +104,7 @@ namespace Tests
             Assert.Equal(1, perf["freqTerm"].btermNum);
             Assert.Equal(1.0, perf["freqTerm"].auRocBest);
             var roc = (Dictionary<string, double[][]>)CrossBeeIntf.GetRocCurves(applied, bterms);
-            Assert.Equal(new[] { "freqTerm", "out", "ens" }, roc.Keys.ToArray());
+            Assert.Equal(new[] { "freqTerm", "out", "ens", "calc" }, roc.Keys.ToArray());
             var viper = (Dictionary<string, double[]>)CrossBeeIntf.GetViperMeasures(applied, bterms);
             Assert.Equal(Heuristic.Statistics.positiveInFirstNBreak.Length, viper["freqTerm"].Length);
             Assert.Equal(1.0, viper["freqTerm"].Last());

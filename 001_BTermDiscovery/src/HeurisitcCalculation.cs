@@ -1215,7 +1215,7 @@ namespace BTermDiscovery
         }
         #endregion
 
-        private class BowProc
+        public class BowProc
         {
             #region ProcessingFunctions
             public static Tuple<List<Tuple<int, double>>, double> BowVectorMakeSparse(Tuple<double[], double> bowVecFull)

@@ -610,6 +610,13 @@ namespace CrossBeeInterfaces
 				if (heur is EnsembleHeustistic)
 					heur.HeuristicCalculation = HeurisitcCalculation.GenerateEnsembleHevristics(null, elements.Select(elem => elem.HeuristicCalculation).ToList(),
 						new StringBuilder(), heur.Name, calculated.Values.First().scores.Length).Last();
+				else if (heur is CalculatedHeustistic)
+				{
+					// Sum: the engine's own sum of the elements' L1-normalised scores
+					var first = elements.First().HeuristicCalculation;
+					heur.HeuristicCalculation = new Heuristic(first.dsName, heur.Name, first.terms, new HashSet<string>(), HeurisitcCalculation.BowProc.SumNorm(
+						elements.Select(elem => new Tuple<double[], double>(elem.HeuristicCalculation.scores.Select(score => score.value).ToArray(), 0)).ToList(), 1).Item1);
+				}
 			}
 		}
 
