@@ -73,7 +73,7 @@ namespace BTermServices.Controllers
         public static Dictionary<string, string> GetSessionFileMapping(string path, string sessionid)
         {
             var server_files = new DirectoryInfo(path).GetFiles(sessionid + "*").OrderBy(f => f.Name).ToArray();
-            string[] server_fileNames = server_files.Select(f => f.Name).OrderBy(f => f).Select(f => f.Substring(f.IndexOf('_', sessionid.Length + 1) + 1)).ToArray();
+            string[] server_fileNames = server_files.Select(f => f.Name).Select(f => f.Substring(f.IndexOf('_', sessionid.Length + 1) + 1)).ToArray();
             Dictionary<string, int> multipleNames = new Dictionary<string, int>();
             Dictionary<string, string> server_fileMap = new Dictionary<string, string>();
             for (int i = 0; i < server_fileNames.Length; i++)
