@@ -64,7 +64,9 @@ namespace Tests
             // swap two labels: those documents are misclassified in every repetition
             ds = new LabeledDataset<string, SparseVector<double>>(ds.Select((ex, i) => i == 0 ? new LabeledExample<string, SparseVector<double>>("!B", ex.Example)
                 : i == 7 ? new LabeledExample<string, SparseVector<double>>("!A", ex.Example) : ex));
-            var list = (List<int>)CrossBeeIntf.OutlierDetectionViaCrossValidation(new CentroidClassifier(), ds, 3, 3, 4, false, false, 0, CrossBeeIntf.OutlierWeighting.NoWeighting);
+            var csf = new CentroidClassifier();
+            var list = (List<int>)CrossBeeIntf.OutlierDetectionViaCrossValidation(csf, ds, 3, 3, 4, false, false, 0, CrossBeeIntf.OutlierWeighting.NoWeighting);
+            Assert.Empty(csf.Predict(ds[0].Example).Scores); // the folds train a copy, not the given classifier
             Assert.Contains(0, list);
             Assert.Contains(7, list);
             var abs = (Dictionary<int, double>)CrossBeeIntf.OutlierDetectionViaCrossValidation(new CentroidClassifier(), ds, 3, 1, 4, true, true, 5, CrossBeeIntf.OutlierWeighting.AbsoluteNumber);

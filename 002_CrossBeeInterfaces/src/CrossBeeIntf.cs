@@ -305,7 +305,7 @@ namespace CrossBeeInterfaces
 					shiftedSets.Add(sets[0]);
 					sets = shiftedSets;
 					// cross-validation prediction
-					string[] hy = CrossValidationPredictions_SimilarAsInLatinoCF(csf, ds, sets);
+					string[] hy = CrossValidationPredictions_SimilarAsInLatinoCF(csfClone, ds, sets);
 					for (int i = 0; i < exCount; i++)  // 'exCount' - number of horizontal dataset examples
 					{
 						// if currently predicted class is not the true one from dataset, then repeat the proces
