@@ -71,6 +71,7 @@ namespace Tests
         {
             Assert.Equal(new[] { 0, 3, 6, 9 }, LatinoCF.GenerateIntegerRange(0, 10, 3));
             Assert.Empty(LatinoCF.GenerateIntegerRange(5, 1, 1));
+            Assert.Throws<ArgumentOutOfRangeException>(() => LatinoCF.GenerateIntegerRange(0, 10, 0));
             Assert.Equal(new[] { "a", "b", "c", "d" }, LatinoCF.FlattenObjectToStringArray(new object[] { "a", new List<string> { "b" }, new Dictionary<string, object> { { "k", new[] { "c", "d" } } } }));
             var vec = new SparseVector<double>(new[] { new IdxDat<double>(2, 1.5) });
             foreach (var compress in new[] { true, false })

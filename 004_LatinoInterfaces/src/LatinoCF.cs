@@ -160,7 +160,10 @@ namespace LatinoInterfaces
             List<int> intList = new List<int>();
 
             // Stop is inclusive. For example, start 0, stop 10, step 3 gives 0, 3, 6, 9, and stop
-            // 9 gives the same list. If start is greater than stop, the list is empty.
+            // 9 gives the same list. If start is greater than stop, the list is empty. A step of
+            // zero or less would never reach stop, so it is refused.
+            if (step <= 0)
+                throw new ArgumentOutOfRangeException("step", "Step must be greater than zero.");
             for (var curInt = start; curInt <= stop; curInt = curInt + step)
                 intList.Add(curInt);
 
@@ -417,16 +420,16 @@ namespace LatinoInterfaces
             int counter = 0;
             foreach (Document document in clonedAdc.Documents)
             {
-                // Values are paired with documents by position. A null prefix concatenates as
-                // empty, so with prefix "c_" and values ["a","b"] the first two documents get
-                // "c_a" and "c_b".
-                document.Features.SetFeatureValue(featureName, featureValuePrefix + featureValues[counter++]);
                 // Stops once the values run out, so documents beyond featureValues.Count keep
                 // their existing features. Extra values beyond the document count are ignored.
                 if (counter >= featureValues.Count)
                 {
                     break;
                 }
+                // Values are paired with documents by position. A null prefix concatenates as
+                // empty, so with prefix "c_" and values ["a","b"] the first two documents get
+                // "c_a" and "c_b".
+                document.Features.SetFeatureValue(featureName, featureValuePrefix + featureValues[counter++]);
             }
             return clonedAdc;
         }
