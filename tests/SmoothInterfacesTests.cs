@@ -18,6 +18,12 @@ namespace Tests
         public class Sub : IntfCategory { public Sub() { Uid = "#sub"; Name = "Sub"; } }
     }
 
+    public class UidlessParent : IntfCategory
+    {
+        public class First : IntfCategory { }
+        public class Second : IntfCategory { }
+    }
+
     [IntfService("test-service", Package = "pkgA")]
     public class TestWidgets
     {
@@ -151,6 +157,9 @@ namespace Tests
             Assert.Equal("String", echoOut.Data.Name);
             Assert.Equal("out", echoOut.Data.Variable);
             Assert.Empty(tree.AllMethods.Single(m => m.MethodInfo.Name == "Show").Outputs);
+            // sibling categories without a Uid get different generated ones
+            var subs = new Category(new UidlessParent(), "img.png").SubCategories;
+            Assert.NotEqual(subs[0].Uid, subs[1].Uid);
         }
     }
 }

@@ -231,7 +231,7 @@ namespace SmoothInterfaces
 			where TPtElementAnc : IElementSetId
 		{
 			var dict = new Dictionary<int, bool>();
-			var md5 = MD5.Create();
+			using (var md5 = MD5.Create())
 			for (var i = 0; i < list.Count; i++)
 			{
 				var elem = list[i];

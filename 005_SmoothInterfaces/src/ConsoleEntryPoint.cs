@@ -137,9 +137,8 @@ namespace SmoothInterfaces
                         Console.WriteLine("    File not written as exactly same file ({0} bytes) already exists at '{1}'.", new FileInfo(name).Length, name);
                     else
                     {
-                        var file = File.CreateText(name);
-                        file.Write(ifProject.Value);
-                        file.Close();
+                        using (var file = File.CreateText(name))
+                            file.Write(ifProject.Value);
                         Console.WriteLine("    Written {0} bytes to the output file '{1}'.", new FileInfo(name).Length, name);
                     }
                         

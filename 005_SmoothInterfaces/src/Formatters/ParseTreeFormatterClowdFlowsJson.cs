@@ -18,10 +18,10 @@ namespace SmoothInterfaces.Formatters
         /// <returns>Output injected with formatted category</returns>
         public string Format(ParseTree wd)
         {
-            // Each category chunk ends with "},\n", so trimming trailing commas and newlines
-            // removes the separator after the last record and leaves a valid JSON array. With no
-            // root categories the result is "[\n\n]".
-            return "[\n" + wd.RootCategories.Aggregate(new StringBuilder(), (sb,rootCat) => sb.Append(ToJsonHierar(rootCat)), sb => sb.ToString()).TrimEnd(',', '\n') + "\n]";
+            // Each category chunk ends with "},\n" (or "},\r\n" where the source has CRLF line
+            // ends), so trimming trailing commas and line ends removes the separator after the last
+            // record and leaves a valid JSON array. With no root categories the result is "[\n\n]".
+            return "[\n" + wd.RootCategories.Aggregate(new StringBuilder(), (sb,rootCat) => sb.Append(ToJsonHierar(rootCat)), sb => sb.ToString()).TrimEnd(',', '\r', '\n') + "\n]";
         }
 
         private static readonly JavaScriptSerializer JsonSerializer = new JavaScriptSerializer();

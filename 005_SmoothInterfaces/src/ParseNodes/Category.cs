@@ -15,8 +15,9 @@ namespace SmoothInterfaces.ParseNodes
 		{
 			Data = cat;
 			Parent = parent;
-			// Parent is assigned first because its Uid is read here.
-			CorrectUid(Data, Parent==null ? "" : Parent.Data.Uid, "#default");
+			// Parent is assigned first because its Uid is read here. A category without a Uid is
+			// told from its siblings by its class name.
+			CorrectUid(Data, Parent==null ? "" : Parent.Data.Uid, "#" + cat.GetType().Name);
 
 			SubCategories = new List<Category>();
 			Methods = new List<Method>();

@@ -77,8 +77,9 @@ namespace SmoothInterfaces.ParseNodes
         /// </summary>
         private static string GetGuidBasedOnString(string input)
         {
-            MD5 md5Hasher = MD5.Create();
-            byte[] data = md5Hasher.ComputeHash(Encoding.ASCII.GetBytes(input));
+            byte[] data;
+            using (MD5 md5Hasher = MD5.Create())
+                data = md5Hasher.ComputeHash(Encoding.ASCII.GetBytes(input));
             StringBuilder sBuilder = new StringBuilder();
             for (int i = 0; i < data.Length; i++)
             {
