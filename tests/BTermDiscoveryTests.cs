@@ -103,6 +103,11 @@ namespace Tests
             voc.FinalizeAdditionsAndSort(1, new List<HashSet<int>> { ids1, ids2 }, 2, new HashSet<string> { "c" });
             Assert.Equal(new[] { "a", "c" }, voc.vocabulary.Keys.OrderBy(k => k).ToArray());
             Assert.Equal(0, voc.vocabulary["a"].Id);
+            // integer keys spread over slots, merged when finalized
+            var ints = new VocabularyBuilder<int>(2, 0);
+            ints.AddList(new List<int> { 1, 2, 3, 2 });
+            ints.FinalizeAdditionsAndSort(1);
+            Assert.Equal(new[] { 2, 1, 3 }, ints.vocabulary.OrderBy(w => w.Value.Id).Select(w => w.Key).ToArray());
         }
 
         [Fact]

@@ -77,7 +77,7 @@ namespace Tests
         {
             var client = ProcessedSession();
             var expected = new Dictionary<string, string> {
-                { "DownloadDocFile", "1 !MIG Migraine" }, { "DownloadLndocFile", "1\tMIG\t" }, { "DownloadBowFile", "CLASS\\tBOW" },
+                { "DownloadDocFile", "1 !MIG Migraine" }, { "DownloadLndocFile", "1\tMIG\t" }, { "DownloadBowFile", "CLASS\tBOW\tORIGINAL_TITLE\tPREPROCESSED_TITLE" },
                 { "DownloadOutlierFile", "svmOutlier (3/0): 7, 11, 24" }, { "DownloadAttributeFile", "id\tc_l_a_s_s\ttitle\t" }, { "DownloadAttributeBinaryFile", "id\tc_l_a_s_s\ttitle\t" },
                 { "DownloadAttributeBtermFile", "id\tc_l_a_s_s\ttitle\tBTerm_" }, { "DownloadHvrStatFile", "AuROCAvg" }, { "DownloadHvrScorFile", "TermId\tTerm\t" },
                 { "DownloadHvrVoteFile", "Ensamble Name" }, { "DownloadOutliers", "CS (" } };

@@ -924,12 +924,12 @@ namespace BTermDiscovery
         {
             Program.ConsoleWriteLine(procs, new string('-', 50));
             // The top 50 terms by score, with ties ordered by LINQ's stable sort. Two fixed terms
-            // are appended, and they may duplicate entries in the top 50.
+            // are appended unless they are among the top 50 already.
             var terms_ = terms.Select((term, index) => new Tuple<double, string, int>(hvr[index], term, index)).OrderByDescending(t => t.Item1).ToList();
             var best = terms_.Take(50).ToList();
 
             for (int idx = 0 ; idx < terms.Length; idx++)
-                if (terms[idx] == "migraine" || terms[idx] == "magnesium")
+                if ((terms[idx] == "migraine" || terms[idx] == "magnesium") && !best.Any(b => b.Item3 == idx))
                     best.Add(new Tuple<double, string, int>(hvr[idx], terms[idx], idx));
 
             for (int idx = 0 ; idx < best.Count; idx++)
@@ -941,8 +941,6 @@ namespace BTermDiscovery
             
             Dictionary<int, int> invTerms = new Dictionary<int, int>();
 
-            // A duplicate term index throws here when one of the appended terms is already in the
-            // top 50.
             for (int idx = 0 ; idx < best.Count; idx++)
                 invTerms.Add(best[idx].Item3, idx);
 
@@ -1444,8 +1442,8 @@ namespace BTermDiscovery
                     posHvr[iterPunishingAlg].scores[iterTerms].value = freqs[iterTerms] / mul;
                     // The vote count is the integer part and the position score the fraction, so
                     // positions only break ties between equal vote counts. The report relies on
-                    // this split.
-                    votedCountPosHvr[iterPunishingAlg].scores[iterTerms].value = freqsCounts[iterPunishingAlg, iterTerms] + freqs[iterTerms] / mul;
+                    // this split, so the fraction stays below 1 even for a term ranked first by all.
+                    votedCountPosHvr[iterPunishingAlg].scores[iterTerms].value = freqsCounts[iterPunishingAlg, iterTerms] + freqs[iterTerms] / (mul + 1);
                 }
             }
 

@@ -113,9 +113,6 @@ namespace BTermDiscovery
 
             // roc curve
             stats.rocAvg = GetRoc(rocDataPointNum, bestOrder, RocType.Average);
-            // x is divided by the non-positive count and y by the positive count, so the curve
-            // ends at (1,1).
-            if (rocNormalise) stats.rocAvg = NormaliseRoc(stats.rocAvg, stats.btermNum, stats.termNum - stats.btermNum);
 
             // compute all elements int the positiveInFirstNBreak
             // default value when data point num is insufficient (or zero) in one of the elements is maximum number of positives
@@ -158,6 +155,10 @@ namespace BTermDiscovery
                     }
                 }
             }
+
+            // Normalised after the break points, which count terms on the raw curve: x is divided
+            // by the non-positive count and y by the positive count, so the curve ends at (1,1).
+            if (rocNormalise) stats.rocAvg = NormaliseRoc(stats.rocAvg, stats.btermNum, stats.termNum - stats.btermNum);
 
             return stats;
         }

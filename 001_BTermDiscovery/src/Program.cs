@@ -335,8 +335,9 @@ namespace BTermDiscovery
             if (!procs.sbConsoleActive)
                 return;
             string output = string.Format(msg, args);
+            // The buffer is locked, because a web poll reads and clears it from another thread.
             if(procs.sbConsole != null)
-                procs.sbConsole.AppendLine(output);
+                lock (procs.sbConsole) procs.sbConsole.AppendLine(output);
             else
                 Console.WriteLine(output);
         }
@@ -349,7 +350,7 @@ namespace BTermDiscovery
                 return;
             string output = string.Format(msg, args);
             if (procs.sbConsole != null)
-                procs.sbConsole.Append(output);
+                lock (procs.sbConsole) procs.sbConsole.Append(output);
             else
                 Console.Write(output);
         }
@@ -594,9 +595,10 @@ namespace BTermDiscovery
         public static string ToStringBowSpace(BowSpace bowSpace, ArrayList<SparseVector<double>> bowVectors, ParsedDocList bows, bool longVersion)
         {
             StringBuilder sb = new StringBuilder();
-            sb.AppendLine("CLASS\\tBOW");
+            sb.Append("CLASS\tBOW");
             if(longVersion)
-                sb.AppendLine("\\tORIGINAL_TITLE\\tPREPROCESSED_TITLE");
+                sb.Append("\tORIGINAL_TITLE\tPREPROCESSED_TITLE");
+            sb.AppendLine();
             int docId = 0;
             foreach (SparseVector<double> sv in bowVectors)
             {
@@ -624,103 +626,104 @@ namespace BTermDiscovery
 
         public static void ToStringBowSpaceAttributed(ProcessingObject procs, HashSet<string> markedBTerms, bool binaryOutput, bool skipEmptyDocuments, string tempFileName, bool onlyBterms)
         {
-            FileStream fileStream = new FileStream(tempFileName, FileMode.Create);
-            StreamWriter sb = new StreamWriter(fileStream);
-
-            string[] terms = procs.bowSpace.Words.Select(wrd => wrd.MostFrequentForm).ToArray();
-            HashSet<int> markedBTermIds = new HashSet<int>(terms.Select((term, id) => new { term, id }).Where(t => markedBTerms.Contains(t.term)).Select(t => t.id));
-            int termCount = terms.Length;
-            int markedBtCount = markedBTermIds.Count;
-            int docCount = procs.bowVectors.Count;
-
-            // Three header rows are written: column names, then types ("d" for discrete, "c" for
-            // continuous), then roles (id and title ignored, domain as class).
-            sb.Write("id\tc_l_a_s_s\ttitle");
-            if (onlyBterms)
+            // The writer closes the file also when writing fails.
+            using (FileStream fileStream = new FileStream(tempFileName, FileMode.Create))
+            using (StreamWriter sb = new StreamWriter(fileStream))
             {
-                foreach (int id in markedBTermIds)
-                {
-                    sb.Write("\tBTerm_{0}", terms[id]);
-                }
-            }
-            if (!onlyBterms)
-                foreach (var term in (terms))
-                    sb.Write("\t{0}", term);
-            sb.WriteLine();
+                string[] terms = procs.bowSpace.Words.Select(wrd => wrd.MostFrequentForm).ToArray();
+                HashSet<int> markedBTermIds = new HashSet<int>(terms.Select((term, id) => new { term, id }).Where(t => markedBTerms.Contains(t.term)).Select(t => t.id));
+                int termCount = terms.Length;
+                int markedBtCount = markedBTermIds.Count;
+                int docCount = procs.bowVectors.Count;
 
-            sb.Write("d\td\td");
-            if (onlyBterms)
-            {
-                foreach (int id in markedBTermIds)
-                {
-                    sb.Write("\td");
-                }
-            }
-            if (!onlyBterms)
-                for (int i = 0; i < termCount; i++)
-                    if (binaryOutput)
-                        sb.Write("\td");
-                    else
-                        sb.Write("\tc");
-            sb.WriteLine();
-
-            sb.Write("ignore\tclass\tignore");
-            if (onlyBterms)
-            {
-                foreach (int id in markedBTermIds)
-                {
-                    sb.Write("\tmeta");
-                }
-            }
-            if (!onlyBterms)
-                for (int i = 0; i < termCount; i++)
-                    sb.Write("\t");
-            sb.WriteLine();
-
-            for (int docId = 0; docId < docCount; docId++)
-            {
-
-                var vec = procs.bowVectors[docId];
-                var doc = procs.bows.docs[docId];
-
-                sb.Write("{0}", docId);
-                sb.Write("\t");
-                sb.Write("{0}", procs.bows.domains[doc.domain]);
-                sb.Write("\t");
-                sb.Write("{0}", "noTitle");
+                // Three header rows are written: column names, then types ("d" for discrete, "c" for
+                // continuous), then roles (id and title ignored, domain as class).
+                sb.Write("id\tc_l_a_s_s\ttitle");
                 if (onlyBterms)
                 {
                     foreach (int id in markedBTermIds)
                     {
-                        double freq = vec.TryGet(id, 0);
-                        string freqStr;
-                        // Zero is written as "0". Non-zero values become "1" in binary mode or the
-                        // frequency to eight decimals otherwise.
-                        if (freq == 0)
-                            freqStr = "0";
-                        else
-                            freqStr = binaryOutput ? "1" : freq.ToString("0.00000000", System.Globalization.CultureInfo.InvariantCulture);
-                        sb.Write("\t");
-                        sb.Write("{0}", freqStr);
+                        sb.Write("\tBTerm_{0}", terms[id]);
                     }
                 }
                 if (!onlyBterms)
-                    for (int id = 0; id < termCount; id++)
-                    {
-                        double freq = vec.TryGet(id, 0);
-                        string freqStr;
-                        if (freq == 0)
-                            freqStr = "0";
-                        else
-                            freqStr = binaryOutput ? "1" : freq.ToString("0.00000000", System.Globalization.CultureInfo.InvariantCulture);
-                        sb.Write("\t");
-                        sb.Write("{0}", freqStr);
-                    }
+                    foreach (var term in (terms))
+                        sb.Write("\t{0}", term);
                 sb.WriteLine();
-            }
 
-            sb.Flush();
-            fileStream.Close();
+                sb.Write("d\td\td");
+                if (onlyBterms)
+                {
+                    foreach (int id in markedBTermIds)
+                    {
+                        sb.Write("\td");
+                    }
+                }
+                if (!onlyBterms)
+                    for (int i = 0; i < termCount; i++)
+                        if (binaryOutput)
+                            sb.Write("\td");
+                        else
+                            sb.Write("\tc");
+                sb.WriteLine();
+
+                sb.Write("ignore\tclass\tignore");
+                if (onlyBterms)
+                {
+                    foreach (int id in markedBTermIds)
+                    {
+                        sb.Write("\tmeta");
+                    }
+                }
+                if (!onlyBterms)
+                    for (int i = 0; i < termCount; i++)
+                        sb.Write("\t");
+                sb.WriteLine();
+
+                for (int docId = 0; docId < docCount; docId++)
+                {
+
+                    var vec = procs.bowVectors[docId];
+                    var doc = procs.bows.docs[docId];
+
+                    sb.Write("{0}", docId);
+                    sb.Write("\t");
+                    sb.Write("{0}", procs.bows.domains[doc.domain]);
+                    sb.Write("\t");
+                    sb.Write("{0}", "noTitle");
+                    if (onlyBterms)
+                    {
+                        foreach (int id in markedBTermIds)
+                        {
+                            double freq = vec.TryGet(id, 0);
+                            string freqStr;
+                            // Zero is written as "0". Non-zero values become "1" in binary mode or the
+                            // frequency to eight decimals otherwise.
+                            if (freq == 0)
+                                freqStr = "0";
+                            else
+                                freqStr = binaryOutput ? "1" : freq.ToString("0.00000000", System.Globalization.CultureInfo.InvariantCulture);
+                            sb.Write("\t");
+                            sb.Write("{0}", freqStr);
+                        }
+                    }
+                    if (!onlyBterms)
+                        for (int id = 0; id < termCount; id++)
+                        {
+                            double freq = vec.TryGet(id, 0);
+                            string freqStr;
+                            if (freq == 0)
+                                freqStr = "0";
+                            else
+                                freqStr = binaryOutput ? "1" : freq.ToString("0.00000000", System.Globalization.CultureInfo.InvariantCulture);
+                            sb.Write("\t");
+                            sb.Write("{0}", freqStr);
+                        }
+                    sb.WriteLine();
+                }
+
+                sb.Flush();
+            }
         }
 
         private static void Console_CancelKeyPress(object sender, ConsoleCancelEventArgs e)

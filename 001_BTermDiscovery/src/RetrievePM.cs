@@ -85,10 +85,12 @@ namespace BTermDiscovery
                 request.email = "contact@termtool.example";
                 request.tool = "http://www.termtool.example";
 
-                EntrezEUtils.eUtilsServiceSoapClient client = new EntrezEUtils.eUtilsServiceSoapClient();
-                eSearchResult eSearchResult = client.run_eSearch(request);
+                eSearchResult eSearchResult;
+                using (EntrezEUtils.eUtilsServiceSoapClient client = new EntrezEUtils.eUtilsServiceSoapClient())
+                    eSearchResult = client.run_eSearch(request);
 
-                int.TryParse(eSearchResult.Count, out result);
+                if (!int.TryParse(eSearchResult.Count, out result))
+                    result = -1;
             }
             catch { }
             return result;
@@ -154,7 +156,7 @@ namespace BTermDiscovery
 
                     idsToFetch = Math.Min(limitRecords, count);
                     reportText(string.Format("    Retrieved {0} of {1} Pubmed Ids", all_pmids.Count, idsToFetch));
-                    reportProgress(relFullRecords * all_pmids.Count / idsToFetch);
+                    reportProgress(idsToFetch == 0 ? relFullRecords : relFullRecords * all_pmids.Count / idsToFetch);
                     retStart += maxIdsPerOnce;
                 }
 
@@ -170,13 +172,13 @@ namespace BTermDiscovery
 				for (int from_i = 0; from_i < all_pmids.Count && !isCanceled(); from_i += maxRecordsPerOnce)
                 {
 					reportText(string.Format("    Retrieving records {0}-{1} of {2} from PubMed", from_i + 1, Math.Min(from_i + maxRecordsPerOnce, all_pmids.Count), all_pmids.Count));
-					// addedRowsThis equals addedRows throughout the loop, so the fetch phase adds
-					// nothing to the reported progress.
-					reportProgress(relFullRecords + relPpidFetch * (addedRows - addedRowsThis) / all_pmids.Count);
+					// addedRowsThis grows by each record retrieved, so the fetch phase adds its share
+					// of the reported progress.
+					reportProgress(relFullRecords + relPpidFetch * (addedRowsThis - addedRows) / all_pmids.Count);
                     try
                     {
                         // A batch that fails after all retries, or yields a PMID already taken, is
-                        // dropped whole by the empty catch and the loop moves to the next batch.
+                        // dropped from that point with a message, and the loop moves to the next batch.
                         eFetchResult r_eFetch = FetchRecords(procs, all_pmids.Skip(from_i).Take(maxRecordsPerOnce).ToArray(), ref dtPrevQuery, fetchRetry);
                         List<PMExtraxt> pubMedRecords = new List<PMExtraxt>();
                         foreach (PubmedArticleType article in r_eFetch.PubmedArticleSet)
@@ -188,13 +190,18 @@ namespace BTermDiscovery
                                 Title = article.MedlineCitation.Article.ArticleTitle == null ? null :
                                                     article.MedlineCitation.Article.ArticleTitle.Value,
                                 Abstract = article.MedlineCitation.Article.Abstract == null ||
-                                                        article.MedlineCitation.Article.Abstract.AbstractText == null ? null :
+                                                        article.MedlineCitation.Article.Abstract.AbstractText == null ||
+                                                        article.MedlineCitation.Article.Abstract.AbstractText.Length == 0 ? null :
                                                     article.MedlineCitation.Article.Abstract.AbstractText.First().Value,
                             });
+                            addedRowsThis++;
 
                         }
                     }
-                    catch { }
+                    catch (Exception ex)
+                    {
+                        reportText(string.Format("    Records {0}-{1} of {2} were not all retrieved: {3}", from_i + 1, Math.Min(from_i + maxRecordsPerOnce, all_pmids.Count), all_pmids.Count, ex.Message));
+                    }
                 }
 
 
@@ -241,31 +248,32 @@ namespace BTermDiscovery
         {
             try
             {
-                SqlConnection dbConnection = new SqlConnection(connectionString);
-                dbConnection.Open();
-
-                // Drops and recreates the IntList table type so the table-valued parameter below
-                // matches a single int column.
-                SqlCommand destroyType = new SqlCommand(
-                    "IF  EXISTS (SELECT * FROM sys.types st WHERE st.name = N'IntList') DROP TYPE IntList " +
-                    "CREATE TYPE IntList AS TABLE(Id int)", dbConnection);
-                destroyType.ExecuteNonQuery();
-
-                DataTable ids = new DataTable();
-                ids.Columns.Add("id", typeof(int));
-                pmids.ForEach(id => ids.Rows.Add(id));
-
-                using (SqlCommand storedProcedureCmd = new SqlCommand("INSERT INTO ToFetch (PMID) SELECT * FROM @pmidList", dbConnection))
+                using (SqlConnection dbConnection = new SqlConnection(connectionString))
                 {
-                    SqlParameter tvpParam = storedProcedureCmd.Parameters.AddWithValue("pmidList", ids);
-                    tvpParam.SqlDbType = SqlDbType.Structured;
-                    tvpParam.TypeName = "dbo.IntList";
+                    dbConnection.Open();
 
-                    int res = storedProcedureCmd.ExecuteNonQuery();
+                    // Drops and recreates the IntList table type so the table-valued parameter below
+                    // matches a single int column.
+                    using (SqlCommand destroyType = new SqlCommand(
+                        "IF  EXISTS (SELECT * FROM sys.types st WHERE st.name = N'IntList') DROP TYPE IntList " +
+                        "CREATE TYPE IntList AS TABLE(Id int)", dbConnection))
+                        destroyType.ExecuteNonQuery();
 
-                    reportText(string.Format("Inserting {0} records to fetch database!", res));
+                    DataTable ids = new DataTable();
+                    ids.Columns.Add("id", typeof(int));
+                    pmids.ForEach(id => ids.Rows.Add(id));
+
+                    using (SqlCommand storedProcedureCmd = new SqlCommand("INSERT INTO ToFetch (PMID) SELECT * FROM @pmidList", dbConnection))
+                    {
+                        SqlParameter tvpParam = storedProcedureCmd.Parameters.AddWithValue("pmidList", ids);
+                        tvpParam.SqlDbType = SqlDbType.Structured;
+                        tvpParam.TypeName = "dbo.IntList";
+
+                        int res = storedProcedureCmd.ExecuteNonQuery();
+
+                        reportText(string.Format("Inserting {0} records to fetch database!", res));
+                    }
                 }
-
             }
             catch (Exception ex)
             {
@@ -278,39 +286,41 @@ namespace BTermDiscovery
             List<PMExtraxt> records = new List<PMExtraxt>();
             try
             {
-                SqlConnection dbConnection = new SqlConnection(connectionString);
-                dbConnection.Open();
-
-                SqlCommand destroyType = new SqlCommand(
-                    "IF  EXISTS (SELECT * FROM sys.types st WHERE st.name = N'IntList') DROP TYPE IntList " +
-                    "CREATE TYPE IntList AS TABLE(Id int)", dbConnection);
-                destroyType.ExecuteNonQuery();
-
-                DataTable ids = new DataTable();
-                ids.Columns.Add("id", typeof(int));
-                pmids.ForEach(id => ids.Rows.Add(id));
-
-                DataTable dt = new DataTable();
-                using (SqlDataAdapter storedProcedureCmd = new SqlDataAdapter(
-                    "SELECT * FROM Extract WHERE PMID in (SELECT * FROM @pmidList)",
-                    dbConnection))
+                using (SqlConnection dbConnection = new SqlConnection(connectionString))
                 {
-                    SqlParameter tvpParam = storedProcedureCmd.SelectCommand.Parameters.AddWithValue("pmidList", ids);
-                    tvpParam.SqlDbType = SqlDbType.Structured;
-                    tvpParam.TypeName = "dbo.IntList";
+                    dbConnection.Open();
 
-                    storedProcedureCmd.Fill(dt);
-                }
+                    using (SqlCommand destroyType = new SqlCommand(
+                        "IF  EXISTS (SELECT * FROM sys.types st WHERE st.name = N'IntList') DROP TYPE IntList " +
+                        "CREATE TYPE IntList AS TABLE(Id int)", dbConnection))
+                        destroyType.ExecuteNonQuery();
 
-                foreach (DataRow row in dt.Rows)
-                {
-                    // The PMID column is read as a 64-bit value and narrowed to int.
-                    records.Add(new PMExtraxt()
+                    DataTable ids = new DataTable();
+                    ids.Columns.Add("id", typeof(int));
+                    pmids.ForEach(id => ids.Rows.Add(id));
+
+                    DataTable dt = new DataTable();
+                    using (SqlDataAdapter storedProcedureCmd = new SqlDataAdapter(
+                        "SELECT * FROM Extract WHERE PMID in (SELECT * FROM @pmidList)",
+                        dbConnection))
                     {
-                        PMID = (int)(long)row["PMID"],
-                        Title = row["Title"] == DBNull.Value ? null : (string)row["Title"],
-                        Abstract = row["Abstract"] == DBNull.Value ? null : (string)row["Abstract"],
-                    });
+                        SqlParameter tvpParam = storedProcedureCmd.SelectCommand.Parameters.AddWithValue("pmidList", ids);
+                        tvpParam.SqlDbType = SqlDbType.Structured;
+                        tvpParam.TypeName = "dbo.IntList";
+
+                        storedProcedureCmd.Fill(dt);
+                    }
+
+                    foreach (DataRow row in dt.Rows)
+                    {
+                        // The PMID column is read as a 64-bit value and narrowed to int.
+                        records.Add(new PMExtraxt()
+                        {
+                            PMID = (int)(long)row["PMID"],
+                            Title = row["Title"] == DBNull.Value ? null : (string)row["Title"],
+                            Abstract = row["Abstract"] == DBNull.Value ? null : (string)row["Abstract"],
+                        });
+                    }
                 }
             }
             catch (Exception ex)

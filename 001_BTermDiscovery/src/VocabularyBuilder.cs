@@ -62,7 +62,7 @@ namespace BTermDiscovery
 
         /// <summary>
         /// Only valid when there is a single partition, which holds when threads was zero or after
-        /// FinalizeAdditionsAndSort replaced slot 0 of a one-slot set.
+        /// FinalizeAdditionsAndSort merged the slots into one.
         /// </summary>
         public Dictionary<KeyType, VocWord> vocabulary
         {
@@ -133,7 +133,10 @@ namespace BTermDiscovery
                 blockIndex = isSingle ? 0 : (int)(Convert.ToInt64((object)newPair.Key) % vocSet.Length);
 
                 VocWord oldVoc;
-                if (vocSet[blockIndex].TryGetValue(newPair.Key, out oldVoc))
+                bool found;
+                // The lookup takes the slot lock too, because another thread may be adding to it.
+                lock (vocSet[blockIndex]) { found = vocSet[blockIndex].TryGetValue(newPair.Key, out oldVoc); }
+                if (found)
                 {
                     lock (oldVoc)
                     {
@@ -154,6 +157,7 @@ namespace BTermDiscovery
                             {
                                 oldVoc.Num += newPair.Value;
                                 oldVoc.NumDoc++;
+                                vocIds.Add(oldVoc.Id);
                             }
                         }
                         else
@@ -171,19 +175,19 @@ namespace BTermDiscovery
         }
         public void FinalizeAdditionsAndSort(int minNum, bool useNumDoc = true)
         {
-            // Builds an empty single dictionary sized to the current count; this reads vocabulary,
-            // so it throws if the set is still partitioned.
-            Dictionary<KeyType, VocWord> old = new VocabularyBuilder<KeyType>(this.threads, this.vocabulary.Count).vocabulary;
+            // Builds an empty single dictionary sized to the count of all slots, which it merges.
+            Dictionary<KeyType, VocWord> old = new VocabularyBuilder<KeyType>(0, this.vocSet.Sum(voc => voc.Count)).vocabulary;
             int tempId = 0;
             // Ranks by Num, with NumDoc only breaking ties: 1 - 1/NumDoc lies in [0, 1), so e.g.
             // Num 5 with NumDoc 2 scores 5.5 and never passes Num 6. Kept words get new Ids 0, 1,
             // 2... in this order.
-            foreach (KeyValuePair<KeyType, VocWord> pair in this.vocabulary.OrderByDescending(elem => elem.Value.Num + (1.0 - 1.0 / elem.Value.NumDoc)))
+            foreach (KeyValuePair<KeyType, VocWord> pair in this.vocSet.SelectMany(voc => voc).OrderByDescending(elem => elem.Value.Num + (1.0 - 1.0 / elem.Value.NumDoc)))
             {
                 if (useNumDoc && pair.Value.NumDoc >= minNum || !useNumDoc && pair.Value.Num >= minNum)
                     old[pair.Key] = new VocWord(tempId++, pair.Value.Word, pair.Value.Num, pair.Value.NumDoc);
             }
-            this.vocSet[0] = old;
+            this.vocSet = new Dictionary<KeyType, VocWord>[] { old };
+            this.id = tempId;
         }
 
         /// <summary>
@@ -192,11 +196,11 @@ namespace BTermDiscovery
         /// </summary>
         public void FinalizeAdditionsAndSort(int minNum, List<HashSet<int>> domainTermId, int minDomainOccurance, HashSet<KeyType> includeWords, bool useNumDoc = true)
         {
-            Dictionary<KeyType, VocWord> old = new VocabularyBuilder<KeyType>(this.threads, this.vocabulary.Count).vocabulary;
+            Dictionary<KeyType, VocWord> old = new VocabularyBuilder<KeyType>(0, this.vocSet.Sum(voc => voc.Count)).vocabulary;
             int numDomains = domainTermId.Count;
             
             int tempId = 0;
-            foreach (KeyValuePair<KeyType, VocWord> pair in this.vocabulary.OrderByDescending(elem => elem.Value.Num + (1.0 - 1.0 / elem.Value.NumDoc)))
+            foreach (KeyValuePair<KeyType, VocWord> pair in this.vocSet.SelectMany(voc => voc).OrderByDescending(elem => elem.Value.Num + (1.0 - 1.0 / elem.Value.NumDoc)))
             {
                 // Domain sets hold the Ids issued before this renumbering, so they must come from
                 // the same unfinalized vocabulary.
@@ -207,7 +211,8 @@ namespace BTermDiscovery
                 if (includeWords.Contains(pair.Key) || domainOccurance >= minDomainOccurance && (useNumDoc && pair.Value.NumDoc >= minNum || !useNumDoc && pair.Value.Num >= minNum))
                     old[pair.Key] = new VocWord(tempId++, pair.Value.Word, pair.Value.Num, pair.Value.NumDoc);
             }
-            this.vocSet[0] = old;
+            this.vocSet = new Dictionary<KeyType, VocWord>[] { old };
+            this.id = tempId;
         }
 
         /// <summary>
@@ -265,7 +270,7 @@ namespace BTermDiscovery
             int n;
             do
             {
-                n = (inclHighIndex + lowIndex) / 2;
+                n = lowIndex + (inclHighIndex - lowIndex) / 2;
                 if (consoleOut)
                     Program.ConsoleWrite(null, "{0:N0}", n);
                 try
