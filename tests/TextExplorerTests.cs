@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Web;
@@ -26,6 +27,9 @@ namespace Tests
             public override HttpRequestBase Request { get { return request; } }
         }
 
+        // the site's connection string (Web.config)
+        const string Pubmed = "Data Source = localhost; Initial Catalog = Pubmed; User Id = sa; Password = YOUR_PASSWORD;";
+
         static TextExplorerModel Bind(NameValueCollection form)
         {
             var context = new ControllerContext(new FakeContext(form), new RouteData(), new EmptyController());
@@ -42,7 +46,7 @@ namespace Tests
         [Fact]
         public void CloudsSpaceAndDocumentsFromTheDatabase()
         {
-            var helper = new TextExplorerModelHelper("");
+            var helper = new TextExplorerModelHelper(Pubmed);
             var model = new TextExplorerModel { DomainNum = 2 };
             model.Domains.Add(Domain("migraine nothingword", "21000102, 99", true));
             model.Domains.Add(Domain("magnesium", "", true));
@@ -63,6 +67,8 @@ namespace Tests
             Assert.All(model.Space.Terms, t => Assert.InRange(t.Importance, 1, 7));
             Assert.Equal("Serotonin and migraine", helper.GetDocument(21000103).Title);
             Assert.Equal("A document with given identifier does not exist!", helper.GetDocument(5).Text);
+            // the given connection string is the one used
+            Assert.ThrowsAny<Exception>(() => new TextExplorerModelHelper("Data Source = 127.0.0.1,1; Initial Catalog = Pubmed; User Id = sa; Password = x; Connect Timeout = 3").GetDocument(21000103));
         }
 
         [Fact]
@@ -85,7 +91,7 @@ namespace Tests
         [Fact]
         public void ProcessModelHidesDomainsBeyondTheNumberAndExploringHidesDetails()
         {
-            var helper = new TextExplorerModelHelper("");
+            var helper = new TextExplorerModelHelper(Pubmed);
             var model = new TextExplorerModel { DomainNum = 3 };
             model.Domains.Add(Domain("", "", false));
             helper.ProcessModel(model);

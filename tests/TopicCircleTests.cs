@@ -61,7 +61,11 @@ namespace Tests
             Assert.NotEqual(first["clientId"], second["clientId"]);
             Assert.Equal("New Client", WaitFor(client, first, m => (string)m["cmd"] == "msg")["title"]);
 
-            Assert.Equal("YahooFinance.txt", Str(Arr(Obj(Post(client, "Upload/ExampleData", "exampleFile", "YahFin"))["files"])[0], "Name"));
+            var example = Obj(Post(client, "Upload/ExampleData", "exampleFile", "YahFin"));
+            Assert.False((bool)example["error"]);
+            Assert.Equal("YahooFinance.txt", Str(Arr(example["files"])[0], "Name"));
+            Assert.True((bool)Obj(Post(client, "Upload/ExampleData", "exampleFile", "Other"))["error"]);
+            Assert.Equal("example", Str(Post(client, "TopicCircle/ReloadData", "exampleData", "0"), "name"));
             Post(client, "TopicCircle/PrepareData", "files", "YahooFinance.txt");
             WaitFor(client, first, m => IsFunc(m, "dataVis.reloadData"));
             var root = Obj(Post(client, "TopicCircle/ReloadData"));
@@ -162,6 +166,8 @@ namespace Tests
             root = manager.GetVisData();
             Assert.All(root.children, c => Assert.Equal("empty", c.id));
             Assert.Equal(40, root.children.Sum(c => c.docCount));
+            manager.Split(root.id, "kmeans", 1, 2, 1000, procObj); // a placeholder is not split again
+            Assert.Equal(40, manager.GetVisData().children.Single().docCount);
             manager.Split(root.id, "kmeans", 3, 1, 0, procObj);
             var real = manager.GetVisData().children;
             manager.MergeTo(real[0].id, real[1].id, procObj);
@@ -173,6 +179,10 @@ namespace Tests
             manager.Delete(real[1].id, procObj);
             Assert.Equal(new[] { "empty", "empty", real[2].id }, manager.GetVisData().children.Select(c => c.id));
             Assert.Equal(40, manager.GetVisData().docCount);
+            // a document similar to no cluster is shaded white
+            var odd = texts.Concat(new[] { "xyzzy" }).ToArray();
+            var oddManager = new ClusterManager(bow, bow.Initialize(odd), odd);
+            Assert.All(oddManager.GetSimilarities(40, procObj), s => Assert.Equal("#FFFFFF", s.color));
         }
 
         [Fact]

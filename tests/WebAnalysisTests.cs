@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Net.Http;
 using System.Text.RegularExpressions;
@@ -52,6 +53,12 @@ namespace Tests
             Assert.Matches("<span class=\"n1s([1-9]|10)\">Serotonin</span>", detail);
             Assert.Contains("<span class=\"n1s0\"> between </span>", detail);
             Assert.Matches("Qualities: average 0\\.\\d{4}, per log length \\d\\.\\d{4}, maximal", detail);
+            // each piece of a document counts once with its own quality, so the average stays below the maximum
+            for (int docId = 0; docId < 32; docId++)
+            {
+                var q = Regex.Match(Get(client, "Home/DocumentDetail?docId=" + docId), "average ([\\d.]+), per log length [\\d.]+, maximal ([\\d.]+)");
+                Assert.True(double.Parse(q.Groups[1].Value, CultureInfo.InvariantCulture) <= double.Parse(q.Groups[2].Value, CultureInfo.InvariantCulture), "document " + docId);
+            }
             Assert.Contains("<span class=\"bterm\">Serotonin</span> release", Get(client, "Home/DocumentDetail?docId=2&markedTerm=serotonin"));
             Assert.Contains("<td>serotonin</td>", Get(client, "Home/DocumentCharts?docId=2"));
         }

@@ -167,11 +167,11 @@ namespace BTermServices
             }).ToArray();
 
             // The shading is relative to the best match: the closest cluster gets 75 (darkest),
-            // and similarity 0 gives 255 (white).
-            double maxSim = sims.Max((sim)=>sim.sim);
+            // and similarity 0 gives 255 (white), also when no cluster is similar at all.
+            double maxSim = sims.Select((sim)=>sim.sim).DefaultIfEmpty(0).Max();
             foreach (Sim sim in sims)
             {
-                int newValue = (int)(255 - 180 * sim.sim / maxSim);
+                int newValue = maxSim == 0 ? 255 : (int)(255 - 180 * sim.sim / maxSim);
                 Color color = Color.FromArgb(1, newValue, newValue, newValue); 
                 sim.color = ColorTranslator.ToHtml(color);
             }
@@ -383,7 +383,16 @@ namespace BTermServices
             km.Eps = 0.001; // convergence criterion value
             ClusteringResult result = km.Cluster(bowsForClusteringDataset);
 
-            // add the new clusters as subclusters of the original cluster
+            // add the new clusters as subclusters of the original cluster; the old ones and their
+            // descendants leave allClust
+            Stack<Cluster> oldClusters = new Stack<Cluster>(childs);
+            while (oldClusters.Count > 0)
+            {
+                Cluster old = oldClusters.Pop();
+                Cluster _;
+                allClust.TryRemove(old.clusterId, out _);
+                old.childs.ForEach(oldClusters.Push);
+            }
             childs.Clear();
             foreach(Latino.Model.Cluster child in result.Roots)
             {
@@ -408,10 +417,11 @@ namespace BTermServices
                 }
             }
 
-            // levels represents the number of recursive calls
+            // levels represents the number of recursive calls; placeholders hold a count, not
+            // documents, so they are not split
             if (levels > 1)
             {
-                foreach (Cluster child in childs)
+                foreach (Cluster child in childs.Where((child) => !child.clusterId.StartsWith("empty")))
                 {
                     child.Split(alg, numOfChildren, levels - 1, splitLimitMinDoc, bowSpace, bowVectors, allClust, procObj, proc);
                 }

@@ -302,6 +302,8 @@ namespace BTermServices.Controllers
 
     public ActionResult DownloadDocFile()
     {
+      if (sessData.ProcObj == null)
+        return View("SessionTimeOut");
       FileResult fr = new FileContentResult(System.Text.Encoding.UTF8.GetBytes(sessData.ProcObj.documentSource), "text/plain");
       fr.FileDownloadName = "documents.txt";
       return fr;
@@ -309,6 +311,8 @@ namespace BTermServices.Controllers
 
     public ActionResult DownloadLndocFile()
     {
+      if (sessData.ProcObj == null)
+        return View("SessionTimeOut");
       string content = Program.ToStringLndoc(sessData.ProcObj);
 
       FileResult fr = new FileContentResult(System.Text.Encoding.UTF8.GetBytes(content), "text/plain");
@@ -318,6 +322,8 @@ namespace BTermServices.Controllers
 
     public ActionResult DownloadBowFile()
     {
+      if (sessData.ProcObj == null)
+        return View("SessionTimeOut");
       string content = Program.ToStringBowSpace(sessData.ProcObj);
 
       FileResult fr = new FileContentResult(System.Text.Encoding.UTF8.GetBytes(content), "text/plain");
@@ -327,40 +333,50 @@ namespace BTermServices.Controllers
 
     public ActionResult DownloadOutlierFile()
     {
+      if (sessData.ProcObj == null)
+        return View("SessionTimeOut");
       string content = Program.ToStringOutliers(sessData.ProcObj);
 
       // A stream result: Mono's response stream throws on the empty write of an empty FileContentResult.
       FileResult fr = new FileStreamResult(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(content)), "text/plain");
-      fr.FileDownloadName = "documents.bow.txt";
+      fr.FileDownloadName = "Outliers.txt";
       return fr;
     }
 
     public ActionResult DownloadAttributeFile()
     {
+      if (sessData.ProcObj == null)
+        return View("SessionTimeOut");
       // A new GUID name per request keeps simultaneous downloads from writing the same temp file.
       string filename = Path.Combine(Server.MapPath("~/App_Data/Temp"), Guid.NewGuid().ToString());
       Program.ToStringBowSpaceAttributed(sessData.ProcObj, sessData.ProcObj.BTerms, false, false, filename, false);
 
-      // The stream is handed to the result to send; the temp file itself is not deleted here.
-      return File(new FileStream(filename, FileMode.Open), "text/plain", "documents.tab");
+      // The stream is handed to the result to send; the temp file is deleted when it is closed.
+      return File(new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read, 4096, FileOptions.DeleteOnClose), "text/plain", "documents.tab");
     }
     public ActionResult DownloadAttributeBinaryFile()
     {
+      if (sessData.ProcObj == null)
+        return View("SessionTimeOut");
       string filename = Path.Combine(Server.MapPath("~/App_Data/Temp"), Guid.NewGuid().ToString());
       Program.ToStringBowSpaceAttributed(sessData.ProcObj, sessData.ProcObj.BTerms, true, false, filename, false);
 
-      return File(new FileStream(filename, FileMode.Open), "text/plain", "documents.tab");
+      return File(new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read, 4096, FileOptions.DeleteOnClose), "text/plain", "documents.tab");
     }
     public ActionResult DownloadAttributeBtermFile()
     {
+      if (sessData.ProcObj == null)
+        return View("SessionTimeOut");
       string filename = Path.Combine(Server.MapPath("~/App_Data/Temp"), Guid.NewGuid().ToString());
       Program.ToStringBowSpaceAttributed(sessData.ProcObj, sessData.ProcObj.BTerms, true, false, filename, true);
 
-      return File(new FileStream(filename, FileMode.Open), "text/plain", "documents.tab");
+      return File(new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read, 4096, FileOptions.DeleteOnClose), "text/plain", "documents.tab");
     }
 
     public ActionResult DownloadHvrStatFile()
     {
+      if (sessData.ProcObj == null)
+        return View("SessionTimeOut");
       string content = Program.ToStringHevrStatistics(sessData.ProcObj);
 
       FileResult fr = new FileContentResult(System.Text.Encoding.UTF8.GetBytes(content), "text/plain");
@@ -369,6 +385,8 @@ namespace BTermServices.Controllers
     }
     public ActionResult DownloadHvrScorFile()
     {
+      if (sessData.ProcObj == null)
+        return View("SessionTimeOut");
       string content = Program.ToStringHevrScores(sessData.ProcObj);
 
       FileResult fr = new FileContentResult(System.Text.Encoding.UTF8.GetBytes(content), "text/plain");
@@ -377,6 +395,8 @@ namespace BTermServices.Controllers
     }
     public ActionResult DownloadHvrVoteFile()
     {
+      if (sessData.ProcObj == null)
+        return View("SessionTimeOut");
       string content = Program.ToStringEnsembleVotes(sessData.ProcObj);
 
       FileResult fr = new FileContentResult(System.Text.Encoding.UTF8.GetBytes(content), "text/plain");
@@ -386,6 +406,8 @@ namespace BTermServices.Controllers
 
     public ActionResult DownloadOutliers()
     {
+      if (sessData.ProcObj == null)
+        return View("SessionTimeOut");
       string content = Program.ToStringOutlierSets(sessData.ProcObj);
 
       FileResult fr = new FileContentResult(System.Text.Encoding.UTF8.GetBytes(content), "text/plain");

@@ -65,9 +65,13 @@ namespace BTermServices.Controllers
         if (procObj != null)
         {
           // Output is moved out of sbConsole and appended to sbConsoleShadow, so each text is sent
-          // once while ProcessLog can still show the full log.
-          toSend = procObj.sbConsole.ToString();
-          procObj.sbConsole.Clear();
+          // once while ProcessLog can still show the full log. The lock keeps the processing task
+          // from appending between the read and the clear.
+          lock (procObj.sbConsole)
+          {
+            toSend = procObj.sbConsole.ToString();
+            procObj.sbConsole.Clear();
+          }
           procObj.sbConsoleShadow.Append(toSend);
           progress = procObj.progressPercent;
         }
@@ -341,10 +345,10 @@ namespace BTermServices.Controllers
 
       const int docHtmlSortLength = 35;
       long startTime = DateTime.Now.Ticks;
-      procObj.sbConsole.AppendLine(new string('-', 70));
-      procObj.sbConsole.AppendLine("Working on document html representation");
+      lock (procObj.sbConsole) procObj.sbConsole.AppendLine(new string('-', 70));
+      lock (procObj.sbConsole) procObj.sbConsole.AppendLine("Working on document html representation");
 
-      procObj.sbConsole.AppendLine("  Calculating term qualities");
+      lock (procObj.sbConsole) procObj.sbConsole.AppendLine("  Calculating term qualities");
       var termQuality = CalcTermsQualityMeasures(procObj);
 
       // One CSS class per domain and quality step, 0..numCssClasses, named e.g. "n1s0".
@@ -354,7 +358,7 @@ namespace BTermServices.Controllers
           spanBeg[i, j] = string.Format("<span class=\"n{0}s{1}\">", i + 1, j);
       string spanEnd = "</span>";
 
-      procObj.sbConsole.AppendLine("  Calculating document quality measure and html representation");
+      lock (procObj.sbConsole) procObj.sbConsole.AppendLine("  Calculating document quality measure and html representation");
       int docsCount = procObj.bows.docs.Count();
       int processDocs = 0;
       int lastProgressPercent = 0;
@@ -368,10 +372,10 @@ namespace BTermServices.Controllers
         if (lastProgressPercent != procObj.progressPercent)
         {
           lastProgressPercent = procObj.progressPercent;
-          procObj.sbConsole.AppendFormat("  Processed {0} documents out of all {1} documents in {2}." + Environment.NewLine, processDocs, docsCount, TimeSpan.FromTicks(DateTime.Now.Ticks - startTime));
+          lock (procObj.sbConsole) procObj.sbConsole.AppendFormat("  Processed {0} documents out of all {1} documents in {2}." + Environment.NewLine, processDocs, docsCount, TimeSpan.FromTicks(DateTime.Now.Ticks - startTime));
         }
       }
-      procObj.sbConsole.AppendLine("Done All");
+      lock (procObj.sbConsole) procObj.sbConsole.AppendLine("Done All");
     }
 
     private void GetDocHtml(DomainBow dBow, Dictionary<string, double> termQuality, int shortHtmlLen, string[,] spanBeg, string spanEnd)
@@ -413,6 +417,8 @@ namespace BTermServices.Controllers
       double maxQuality = 0;
       int oldCssClass = 0;
       int prev_i = 0;
+      int prevBorder = 0;
+      double prevQuality = 0;
       foreach (int i in getCharPos.OrderBy(i => i))
       {        
         // Ending terms are closed before new ones open, so touching terms do not overlap.
@@ -429,9 +435,12 @@ namespace BTermServices.Controllers
 
         //average quality
         int len = i - prev_i;
-        // Weighted by character length, so sumQuality/length below is the average quality per
-        // character.
-        sumQuality += len * currentQuality;
+        // Each piece between two borders is weighted by its character length and its own quality,
+        // the one of the terms open from the previous border, so sumQuality/length below is the
+        // average quality per character.
+        sumQuality += (i - prevBorder) * prevQuality;
+        prevBorder = i;
+        prevQuality = currentQuality;
         if (maxQuality < currentQuality)
           maxQuality = currentQuality;
 
@@ -477,7 +486,7 @@ namespace BTermServices.Controllers
       var termQuality = new Dictionary<string, double>();
       procObj.termQuality = termQuality;
       // Quality comes from the last heuristic in the list, scaled to 0..1.
-      var hevr = sessData.ProcObj.hevristics.Last();
+      var hevr = procObj.hevristics.Last();
       double min = hevr.scores.Min(s => s.value), max = hevr.scores.Max(s => s.value);
       // With all scores equal the range is made 1, so every term gets quality 0 instead of
       // dividing by zero.

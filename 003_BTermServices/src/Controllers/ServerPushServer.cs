@@ -198,7 +198,11 @@ namespace BTermServices.Controllers
 
         public static bool MsgAllTestOnly(ProcessingObjectTC procObj)
         {
-            if (procObj.processes.Any(proc => proc.MessageDataChanged)) return true;
+            // The list is locked, because workers add and remove processes while this loop runs.
+            bool changed;
+            lock (procObj.processes)
+                changed = procObj.processes.Any(proc => proc.MessageDataChanged);
+            if (changed) return true;
             else if (procObj.messages.Count() > 0) return true;
             else if (procObj.functions.Count() > 0) return true;
             else return false;

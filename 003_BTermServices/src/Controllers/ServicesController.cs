@@ -15,7 +15,7 @@ namespace BTermServices.Controllers
             // handled. It must exist before any action runs.
             if (modelHelper == null)
             {
-                modelHelper = new TextExplorerModelHelper("");
+                modelHelper = new TextExplorerModelHelper(System.Configuration.ConfigurationManager.ConnectionStrings["Pubmed"].ConnectionString);
             }
             base.Initialize(requestContext);
         }

@@ -119,9 +119,15 @@ namespace BTermServices.Controllers
             procObj.messages.Enqueue(new Message() { msg = "New process was created with id [" + proc.Id + "] which will perform the task.", title = "Initial data analysis started", type = MessageType.Info });
             
             Dictionary<string, string> sessionFile = UploadController.GetSessionFileMapping(path, sessionId);
-            // Throws KeyNotFoundException on the worker thread if the name has no mapping for this
-            // session, leaving the new process entry in place.
-            string file = sessionFile[dataFile];
+            // A name with no mapping for this session ends the process with an error message.
+            string file;
+            if (!sessionFile.TryGetValue(dataFile, out file))
+            {
+                lock (procObj.processes)
+                    procObj.processes.Remove(proc);
+                procObj.messages.Enqueue(new Message() { msg = String.Format("The file '{0}' is not among your files.", HttpUtility.HtmlEncode(dataFile)), title = "Data preparation failed", type = MessageType.Error });
+                return;
+            }
 
             Set<string>.ReadOnly stopWords;
             IStemmer stemmer;
@@ -163,7 +169,12 @@ namespace BTermServices.Controllers
                 // clusters exist.
                 procObj.functions.Enqueue(new Function() { func = "dataVis.reloadData", args = null });
             }
-            
+
+            // Once its last state has been sent, the finished process leaves the shared list.
+            while (proc.MessageDataChanged)
+                System.Threading.Thread.Sleep(50);
+            lock (procObj.processes)
+                procObj.processes.Remove(proc);
         }
 
         public void Split(string clusterId, string alg, int numOfChildren, int levels, int splitLimitMinDoc)

@@ -247,7 +247,7 @@ namespace BTermServices.Controllers
                 {
                     Data = new
                     {
-                        error = false,
+                        error = true,
                         result = String.Format("The selected example file is currently not available on the server. Please pick another and try again."),
                         msg = String.Format("Error")
                     },
@@ -261,7 +261,7 @@ namespace BTermServices.Controllers
             {
                 Data = new
                 {
-                    error = true,
+                    error = false,
                     result = String.Format("Example file '{0}' was successfully transferred to your repository.", "YahooFinance.txt"),
                     msg = String.Format("Success"),
                     files = GetSessionFileListExtended()
@@ -304,7 +304,7 @@ namespace BTermServices.Controllers
                 return null;
             string fileOnly = Path.GetFileName(mappedFiles[0]);
             fileOnly = fileOnly.Substring(fileOnly.IndexOf('_', Session.SessionID.Length + 1) + 1);
-            string contType = "application/" + Path.GetExtension(mappedFiles[0]);
+            string contType = "application/" + Path.GetExtension(mappedFiles[0]).TrimStart('.');
             return this.File(mappedFiles[0], contType, Path.GetFileName(fileOnly));
         }
     }

@@ -67,8 +67,7 @@ FROM (SELECT TOP({4}) ftf.vid,
         }
         public TextExplorerModelHelper(String connectionString)
         {
-            string conString = "Data Source = localhost; Initial Catalog = Pubmed; User Id = sa; Password = YOUR_PASSWORD;";
-            sqlConn = new SqlConnection(conString);
+            sqlConn = new SqlConnection(connectionString);
         }
 
         public void ProcessModel(TextExplorerModel model)
