@@ -168,12 +168,12 @@ namespace SmoothInterfaces
 			}
 			// Ids are assigned before empty categories are dropped, so a surviving category keeps
 			// the same id whether or not others are filtered out.
-			SeListIds(parseTree.AllCategories);
-			SeListIds(parseTree.AllServices);
-			SeListIds(parseTree.AllMethods);
-			SeListIds(parseTree.AllInputs);
-			SeListIds(parseTree.AllOutputs);
-			SeListIds(parseTree.AllOptions);
+			SetListIds(parseTree.AllCategories);
+			SetListIds(parseTree.AllServices);
+			SetListIds(parseTree.AllMethods);
+			SetListIds(parseTree.AllInputs);
+			SetListIds(parseTree.AllOutputs);
+			SetListIds(parseTree.AllOptions);
 
 			var orgCats = parseTree.AllCategories;
 			parseTree.AllCategories = new List<Category>();
@@ -227,8 +227,8 @@ namespace SmoothInterfaces
 			return topCats;
 		}
 
-		public static void SeListIds<TPtElementAnc>(List<TPtElementAnc> list)
-			where TPtElementAnc : IElementSetId
+		public static void SetListIds<TElement>(List<TElement> list)
+			where TElement : IElementSetId
 		{
 			var dict = new Dictionary<int, bool>();
 			using (var md5 = MD5.Create())

@@ -9,7 +9,7 @@ namespace SmoothInterfaces
     {
         /// <summary>
         /// Positional arguments are &lt;interface_type&gt; &lt;assembly_dll_file&gt;, and the
-        /// options come from NDesk.Options.
+        /// options come from Mono.Options.
         /// </summary>
         static void Main(string[] args)
         {
@@ -19,7 +19,7 @@ namespace SmoothInterfaces
             foreach (var name in enums)
                 enumNames += "    " + name + Environment.NewLine;
 
-            var errMsg =  String.Format(@"Command line arguments not used correctly. Please see help using -h option.");
+            var errMsg = "Command line arguments not used correctly. Please see help using -h option.";
             var helpOutput =
                     @"Program generates interfaces of required types for the given assembly." + Environment.NewLine + Environment.NewLine +
                     @"Usage: SmoothInterfaces.exe <interface_type> <assembly_dll_file> [other_options]" + Environment.NewLine + 
@@ -47,23 +47,23 @@ namespace SmoothInterfaces
                 ;
             // Parse consumes the known options and returns the remaining positional arguments in
             // order.
-            var left_args = p.Parse(args);
+            var positionalArgs = p.Parse(args);
 
             // When splitting, the default mask gains {2}, the project name. Without it, every
             // split project would map to the same file and overwrite the others.
             if (!filemaskdefined && splitPackages)
                 filemask = "{0}_{2}.{1}";
 
-            // parse the command line arguments
-            if (left_args.Count >= 2)
+            // take the positional arguments
+            if (positionalArgs.Count >= 2)
             {
-                assemblyFile = left_args[1];
+                assemblyFile = positionalArgs[1];
 
                 try
                 {
                     // An unknown type name leaves ifType null, which triggers the error message
                     // below.
-                    ifType = (InterfaceTypes) Enum.Parse(typeof (InterfaceTypes), left_args[0], ignoreCase: true);
+                    ifType = (InterfaceTypes) Enum.Parse(typeof (InterfaceTypes), positionalArgs[0], ignoreCase: true);
                 }
                 catch (Exception)
                 { /*do nothing, skips to check-if-fail */ }

@@ -65,7 +65,7 @@ namespace SmoothInterfaces
                     throw new ArgumentOutOfRangeException("Interface Type");
             }
 
-            return AssemblyParser.ParseAndFormat(assembly, formatters, splitPackages); ;
+            return AssemblyParser.ParseAndFormat(assembly, formatters, splitPackages);
         }
     }
 }

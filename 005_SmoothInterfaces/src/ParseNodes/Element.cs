@@ -37,12 +37,12 @@ namespace SmoothInterfaces.ParseNodes
             if (Data.AdditionalProperties == null || Data.AdditionalProperties.Length == 0) return null;
             foreach (string prop in Data.AdditionalProperties)
             {
-                int tmp = prop.IndexOf(':');
+                int colonIndex = prop.IndexOf(':');
                 // Entries without a colon, or with nothing before it, are skipped. The first
                 // matching key wins and only the first colon splits, so "size: 3:4" gives "3:4".
-                if (tmp > 0 && prop.Substring(0, tmp).Trim() == name)
+                if (colonIndex > 0 && prop.Substring(0, colonIndex).Trim() == name)
                 {
-                    return prop.Substring(tmp + 1).Trim();
+                    return prop.Substring(colonIndex + 1).Trim();
                 }
             }
             return null;

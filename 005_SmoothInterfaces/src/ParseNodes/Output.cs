@@ -5,14 +5,11 @@ using SmoothInterfaces.Attributes;
 namespace SmoothInterfaces.ParseNodes
 {
     /// <summary>
-    /// Description for one widget's output
+    /// Description for one widget's output: pairs a corrected output attribute with its owning
+    /// method and return type.
     /// </summary>
     public class Output : Element<IntfOutputAttribute>
     {
-        /// <summary>
-        /// Output node that pairs a corrected output attribute with its owning method and return
-        /// type.
-        /// </summary>
         private Method m_method;
         private Type m_returnType;
 
@@ -34,11 +31,11 @@ namespace SmoothInterfaces.ParseNodes
             set { m_returnType = value; }
         }
 
-        public Output(Method method, Type returnType, IntfOutputAttribute defined, int seqenceId)
+        public Output(Method method, Type returnType, IntfOutputAttribute defined, int sequenceId)
         {
             // Data is computed before Method is assigned, but it only needs method.Data.Uid. A
             // null method throws here.
-            Data = ConstructAndCorrectOutputs(returnType, defined, method.Data.Uid, seqenceId);
+            Data = ConstructAndCorrectOutputs(returnType, defined, method.Data.Uid, sequenceId);
             Method = method;
             ReturnType = returnType;
         }

@@ -3,14 +3,11 @@ using System.Collections.Generic;
 namespace SmoothInterfaces.ParseNodes
 {
     /// <summary>
-    /// Workspace description gathered after parsing the input
+    /// Workspace description gathered after parsing the input. Holds flattened lists alongside
+    /// the root hierarchy. Formatters choose whichever view suits their output order.
     /// </summary>
     public class ParseTree
     {
-        /// <summary>
-        /// Holds flattened lists alongside the root hierarchy. Formatters choose whichever view
-        /// suits their output order.
-        /// </summary>
         private List<Category> m_rootCategories;
         private List<Category> m_allCategories;
         private List<Service> m_allServices;
