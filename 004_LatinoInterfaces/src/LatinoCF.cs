@@ -29,7 +29,7 @@ namespace LatinoInterfaces
         /// unknown name; matching is case-sensitive. A numeric string parses even when no member
         /// has that value.
         /// </summary>
-        public static TEnumType ParseEnum<TEnumType>(string value, TEnumType defalut)
+        public static TEnumType ParseEnum<TEnumType>(string value, TEnumType fallback)
         {
             try
             {
@@ -37,7 +37,7 @@ namespace LatinoInterfaces
             }
             catch
             {
-                return defalut;
+                return fallback;
             }
         }
 
@@ -80,8 +80,7 @@ namespace LatinoInterfaces
                 bs.Stream.Close();
             }
             // ToArray copies the whole buffer regardless of the current position.
-            string tmp = Convert.ToBase64String(ms.ToArray());
-            return tmp;
+            return Convert.ToBase64String(ms.ToArray());
         }
 
         /// <summary>
@@ -103,9 +102,9 @@ namespace LatinoInterfaces
         public static ISerializable Load(string orgString, bool compress)
         {
             // Throws FormatException if the string is not valid Base64.
-            byte[] tmp = Convert.FromBase64String(orgString);
+            byte[] bytes = Convert.FromBase64String(orgString);
 
-            MemoryStream ms = new MemoryStream(tmp);
+            MemoryStream ms = new MemoryStream(bytes);
 
             BinarySerializer bs;
             // This flag must match the one used in Save. Decompressing uncompressed bytes, or the
@@ -121,8 +120,7 @@ namespace LatinoInterfaces
             }
 
             // The caller must cast the result to the concrete Latino type that was saved.
-            ISerializable retObj = bs.ReadObject<ISerializable>();
-            return retObj;
+            return bs.ReadObject<ISerializable>();
         }
 
         [IntfInput("data", "#in1", "data", "obj", ParamType = ParamType.NoParameter, Order = 1, Required = true)]
@@ -295,8 +293,7 @@ namespace LatinoInterfaces
         ]
         public static DocumentCorpus LoadADCFromXml(string xml)
         {
-            DocumentCorpus adc = DocumentCorpus.LoadFromXml(xml);
-            return adc;
+            return DocumentCorpus.LoadFromXml(xml);
         }
 
         /// <summary>
@@ -347,11 +344,11 @@ namespace LatinoInterfaces
 
         /// <summary>
         /// Returns exactly one entry per document, in corpus order. A document whose
-        /// documentFeature value differs from documetnFeatureValue yields an empty string. The
+        /// documentFeature value differs from documentFeatureValue yields an empty string. The
         /// comparison is an ordinal string ==, so a missing feature matches only if
         /// GetFeatureValue's result equals the expected value.
         /// </summary>
-        public static string[] GetDocStrings(DocumentCorpus adc, string elementAnnotation, string elementFeatureConditions, string delimiter, string documentFeature, string documetnFeatureValue)
+        public static string[] GetDocStrings(DocumentCorpus adc, string elementAnnotation, string elementFeatureConditions, string delimiter, string documentFeature, string documentFeatureValue)
         {
             ArrayList<string> docStrings = new ArrayList<string>();
             // Parses the token annotation name and the feature-condition syntax once, so it can be
@@ -361,7 +358,7 @@ namespace LatinoInterfaces
             {
                 StringBuilder sb = new StringBuilder();
                 string featureValue = document.Features.GetFeatureValue(documentFeature);
-                if (featureValue == documetnFeatureValue)
+                if (featureValue == documentFeatureValue)
                 {
                     TextBlock[] blocks = document.GetAnnotatedBlocks(annotationService.Annotation);
                     foreach (TextBlock block in blocks)
@@ -451,8 +448,8 @@ namespace LatinoInterfaces
             Dictionary<string, Tuple<string, int>> orderedFeatureSpec = new Dictionary<string, Tuple<string, int>>();
             // The spec is split on commas. Blank entries are dropped and names are trimmed, so
             // "feature1, feature2" yields feature1 and feature2.
-            string[] _featureSpec = featureSpec.Split(',');
-            foreach (string feature in _featureSpec.Where(name => !string.IsNullOrWhiteSpace(name)).Select(name => name.Trim()))
+            string[] featureNames = featureSpec.Split(',');
+            foreach (string feature in featureNames.Where(name => !string.IsNullOrWhiteSpace(name)).Select(name => name.Trim()))
             {
                 // ":name" and ":value" are tried before the bare name. Otherwise replacing
                 // "{feature1}" first would not stop the bare name from matching inside
@@ -480,7 +477,7 @@ namespace LatinoInterfaces
             var orderedKVPs = orderedFeatureSpec.OrderBy(kvp => kvp.Value.Item2).Select(kvp => new KeyValuePair<string, string>(kvp.Key, kvp.Value.Item1)).ToList();
             foreach (Document document in clonedAdc.Documents)
             {
-                var args = orderedKVPs.Select((kvp, seqID) =>
+                var args = orderedKVPs.Select(kvp =>
                 {
                     // Reads the feature named "<base>:name" for ":name" placeholders and
                     // "<base>:value" otherwise. A bare placeholder therefore reads the ":value"
