@@ -65,7 +65,7 @@ namespace CrossBeeInterfaces
 		{
 			// An empty or whitespace-only name falls back to the specification name, for example
 			// "random".
-			if (String.IsNullOrWhiteSpace(name)) { name = heurisitcSpec.ToString(); };
+			if (String.IsNullOrWhiteSpace(name)) { name = heurisitcSpec.ToString(); }
 
 			return new H.Heuristics(new StandardHeurisitc(name, heurisitcSpec));
 		}
@@ -76,7 +76,7 @@ namespace CrossBeeInterfaces
 		{
 			// Builds one heuristic for every value of the specification enum, each named after its
 			// value.
-			return new H.Heuristics(((StandardHeurisitc.Specification[])Enum.GetValues(typeof(StandardHeurisitc.Specification))).Cast<StandardHeurisitc.Specification>().Select(she => new StandardHeurisitc(she.ToString(), she)));
+			return new H.Heuristics(Enum.GetValues(typeof(StandardHeurisitc.Specification)).Cast<StandardHeurisitc.Specification>().Select(she => new StandardHeurisitc(she.ToString(), she)));
 		}
 
 		// ----------- ----------- ----------- -----------         Heurisitc:           ----------- ----------- ----------- -----------
@@ -176,16 +176,16 @@ namespace CrossBeeInterfaces
 		[IntfOutput("newHeurisitcs", "#out1", "Heuristics", "heu", Order = 1)]
 		public static H.Heuristics CombineHeuristics(List<H.Heuristics> heuristics)
 		{
-			H.Heuristics heurs = new H.Heuristics();
+			H.Heuristics combined = new H.Heuristics();
 
-			foreach (H.Heuristics heurss in heuristics)
+			foreach (H.Heuristics heurs in heuristics)
 			{
 				// Concatenates elements in input order. Duplicates are kept and an empty input
 				// list gives an empty Heuristics.
-				heurs.Elements.AddRange(heurss.Elements);
+				combined.Elements.AddRange(heurs.Elements);
 			}
 
-			return heurs;
+			return combined;
 		}
 
 		// ----------- ----------- ----------- -----------      Heurisitc:              ----------- ----------- ----------- -----------
@@ -281,7 +281,7 @@ namespace CrossBeeInterfaces
 			int numOfSets, bool random, bool useSeed, int randomSeed, OutlierWeighting outlierWeighting)
 		{
 			// clone input classifier
-			IModel<string> csfClone = ((IModel<string>)csf).DeepCopy<IModel<string>>();
+			IModel<string> csfClone = csf.DeepCopy<IModel<string>>();
 			// instance for reandomization if we don't nee same seed all the time
 			Random rndGen = random ? (useSeed ? new Random(randomSeed) : new Random()) : null;
 
@@ -301,7 +301,7 @@ namespace CrossBeeInterfaces
 					// Rotates the fold list left by one, so [a, b, c] becomes [b, c, a] and
 					// document i takes the fold drawn for document i+1. The list length stays
 					// equal to ds.Count, and the fold sizes are unchanged.
-					List<int> shiftedSets = (from i in sets.Skip(1) select i).ToList();
+					List<int> shiftedSets = sets.Skip(1).ToList();
 					shiftedSets.Add(sets[0]);
 					sets = shiftedSets;
 					// cross-validation prediction
@@ -336,7 +336,7 @@ namespace CrossBeeInterfaces
 				default:
 					// The relative weight is the share of repetitions that misclassified the
 					// document. For example, 3 errors over 5 repetitions gives 0.6.
-					return outDocs.ToDictionary(outDoc => outDoc.DocId, outDoc => ((double)outDoc.OutlierScore) / (double)repetitionCount);
+					return outDocs.ToDictionary(outDoc => outDoc.DocId, outDoc => (double)outDoc.OutlierScore / repetitionCount);
 			}
 		}
 
@@ -395,30 +395,30 @@ namespace CrossBeeInterfaces
 
 				// get true/false on testing set
 				var testMl = testDataset.ConvertDataset(csf.RequiredExampleType, false);
-				int succ_pom = 0;
+				int foldSuccess = 0;
 				for (int i = 0; i < testDataset.Count; i++)
 				{
-					Prediction<string> d;
+					Prediction<string> prediction;
 					// The converted test set holds examples of the classifier's required type. The
 					// cast must match it, or it throws InvalidCastException.
 					if (csf.RequiredExampleType == typeof(BinaryVector))
 					{
-						d = csf.Predict(((LabeledExample<string, BinaryVector>)testMl[i]).Example);
+						prediction = csf.Predict(((LabeledExample<string, BinaryVector>)testMl[i]).Example);
 					}
 					else
 					{
-						d = csf.Predict(((LabeledExample<string, SparseVector<double>>)testMl[i]).Example);
+						prediction = csf.Predict(((LabeledExample<string, SparseVector<double>>)testMl[i]).Example);
 					}
 
 					// when cross-validaiton prediction is complete, correct indx increment is done based on 'docIndxInTest[]'
-					hy[docIndxInTest[i]] = d.BestClassLabel;
+					hy[docIndxInTest[i]] = prediction.BestClassLabel;
 					// indx increment must be also done for 'ds[]' - to get correct examples (because cross-validation prediction is complete)
-					if (ds[docIndxInTest[i]].Label == d.BestClassLabel)
+					if (ds[docIndxInTest[i]].Label == prediction.BestClassLabel)
 					{
-						succ_pom++;
+						foldSuccess++;
 					}
 				}
-				success += succ_pom;
+				success += foldSuccess;
 				numOfSets++;
 			}
 			return hy;
@@ -437,42 +437,42 @@ namespace CrossBeeInterfaces
 		{
 			// Returns a list of fold ids, one per document, that holds numOfDocuments entries.
 			// With zero documents the list is empty.
-			List<Pair<int, double>> g = new List<Pair<int,double>>();
-    		int len = 0;
+			List<Pair<int, double>> docKeys = new List<Pair<int,double>>();
+    		int counter = 0;
             Random rnd = random ? (useSeed ? new Random(randomSeed) : new Random()) : null;
 			for (int i = 0; i < numOfDocuments; i++)
             {
                 // With random off, the sort key is the running counter, so documents keep their
                 // order and each fold is a contiguous run of documents. With random on, the key is
                 // a uniform draw, so the sort shuffles documents before the blocks are cut.
-                g.Add(new Pair<int, double>(i, random ? rnd.NextDouble() : len++));
+                docKeys.Add(new Pair<int, double>(i, random ? rnd.NextDouble() : counter++));
             }
             // Sorts by the random (or sequential) key only. The document index rides along in
             // First so the fold can be mapped back afterwards.
-            g.Sort(delegate(Pair<int, double> a, Pair<int, double> b)
+            docKeys.Sort(delegate(Pair<int, double> a, Pair<int, double> b)
             {
                 return a.Second.CompareTo(b.Second);
             });
-            int cntr2 = 0;
-            int setLen = g.Count;
-            List<Pair<int, int>> h = new List<Pair<int, int>>();
-            foreach (Pair<int, double> p in g)
+            int position = 0;
+            int setLen = docKeys.Count;
+            List<Pair<int, int>> docFolds = new List<Pair<int, int>>();
+            foreach (Pair<int, double> p in docKeys)
             {
                 // Assigns folds in contiguous blocks along the sorted order. For example, with 10
                 // documents and 3 sets, positions 0..9 get folds 0,0,0,0,1,1,1,2,2,2 (i*3/10 using
                 // integer division). Folds differ in size by at most one, and every id falls in
-                // 0..numOfSets-1. The product cntr2 * numOfSets must fit in an int.
-                h.Add(new Pair<int, int>(p.First, cntr2 * numOfSets / setLen));
-                cntr2++;
+                // 0..numOfSets-1. The product position * numOfSets must fit in an int.
+                docFolds.Add(new Pair<int, int>(p.First, position * numOfSets / setLen));
+                position++;
             }
             // Sorts back by document index, so res[i] is the fold of document i and the result has
             // one entry per document, in dataset order.
-            h.Sort(delegate(Pair<int, int> a, Pair<int, int> b)
+            docFolds.Sort(delegate(Pair<int, int> a, Pair<int, int> b)
             {
                 return a.First.CompareTo(b.First);
             });
             List<int> res = new List<int>();
-            foreach (Pair<int, int> p in h)
+            foreach (Pair<int, int> p in docFolds)
                 res.Add(p.Second);
             return res;
 		}
@@ -549,7 +549,7 @@ namespace CrossBeeInterfaces
 				List<ParsedWord> terms = (from exm in examples[docIdx] select new ParsedWord{ Text = exm.Idx.ToString() }).ToList();
 				// The bow text lists the document's terms by descending document frequency,
 				// separated by single spaces. Spaces inside a term become underscores.
-				doc.bowText = terms.Select(term => term.Text).OrderByDescending(term => vocB.vocabulary[term].NumDoc).Select(term => { return term.Replace(' ', '_'); })
+				doc.bowText = terms.Select(term => term.Text).OrderByDescending(term => vocB.vocabulary[term].NumDoc).Select(term => term.Replace(' ', '_'))
 									.Aggregate(new StringBuilder(), (sb, term) => sb.Length > 0 ? sb.Append(" " + term) : sb.Append(term)).ToString();
 				doc.terms = terms; // attach terms to the document
 			}

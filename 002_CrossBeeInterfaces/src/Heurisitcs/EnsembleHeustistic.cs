@@ -28,14 +28,14 @@ namespace CrossBeeInterfaces.Heurisitcs
         /// Load reads name, calculation, then list in this same order. HeuristicCalculation must be
         /// set first, since the name-only constructor leaves it null.
         /// </summary>
-        public void Save(BinarySerializer writer)
+        public new void Save(BinarySerializer writer)
         {
             writer.WriteString(Name);
             HeuristicCalculation.Save(writer);
             base.Save(writer);
         }
 
-        public void Load(BinarySerializer reader)
+        public new void Load(BinarySerializer reader)
         {
             Name = reader.ReadString();
             HeuristicCalculation = new Heuristic(reader);

@@ -8,13 +8,12 @@ namespace CrossBeeInterfaces.Heurisitcs
     public class StandardHeurisitc : IHeurisitc, ISerializable
     {
         public enum Specification { random, appearInAllDomn, freqTerm, freqDoc, freqRatio, freqDomnRatioMin, freqDomnProd, freqDomnProdRel, tfidfSum, tfidfAvg, tfidfDomnProd, tfidfDomnSum, simAvgTerm, simDomnProd, simDomnRatioMin }
-        public StandardHeurisitc.Specification Spec;
+        public Specification Spec;
         public string Name { get; set; }
 
         public Heuristic HeuristicCalculation { get; set; }
 
         public StandardHeurisitc(string name, Specification spec)
-
         {
             Name = name;
             Spec = spec;
