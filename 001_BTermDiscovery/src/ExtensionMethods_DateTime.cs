@@ -40,13 +40,13 @@ namespace BTermDiscovery
                 public static string GetTimeSpanString(this DateTime dt, string sMsg, long lCount)
                 {
                         TimeSpan ts = new TimeSpan((DateTime.Now.Ticks - dt.Ticks));
-                        string Temp = "Statistics to {1}:" + Environment.NewLine
+                        string format = "Statistics to {1}:" + Environment.NewLine
                                 + "  time needed: {0}," + Environment.NewLine
                                 + "    processed: {2} records," + Environment.NewLine
                                 + "        speed: {3} rec/s";
                         return string.Format(
-                                        Temp,
-                                        ts.ToString(), sMsg, lCount.ToString("#,###"), ((double)(lCount) / ts.TotalSeconds).ToString("#,###"));
+                                        format,
+                                        ts.ToString(), sMsg, lCount.ToString("#,###"), ((double)lCount / ts.TotalSeconds).ToString("#,###"));
                 }
                 public static void OutputTimeSpan(this DateTime dt, string sMsg, long lCount, TimeSpan tsTotalStartTime, ProcessingObject procs)
                 {
@@ -62,16 +62,16 @@ namespace BTermDiscovery
                         TimeSpan ts = new TimeSpan((DateTime.Now.Ticks - dt.Ticks));
                         TimeSpan tsProc = tsProc_now - tsTotalStartTime;
 
-                        string Temp = "Statistics to {1}:" + Environment.NewLine
+                        string format = "Statistics to {1}:" + Environment.NewLine
                                 + "    processed: {2} records," + Environment.NewLine
                                 + "  time needed: {0} s," + Environment.NewLine
                                 + "        speed: {3} rec/s," + Environment.NewLine
                                 + "    proc time: {4} s," + Environment.NewLine
                                 + "   proc speed: {5} rec/s";
                         return string.Format(
-                                        Temp,
-                                        ts.ToString(), sMsg, lCount.ToString("#,###"), ((double)(lCount) / ts.TotalSeconds).ToString("#,###"),
-                                        tsProc.ToString(), ((double)(lCount) / tsProc.TotalSeconds).ToString("#,###"));
+                                        format,
+                                        ts.ToString(), sMsg, lCount.ToString("#,###"), ((double)lCount / ts.TotalSeconds).ToString("#,###"),
+                                        tsProc.ToString(), ((double)lCount / tsProc.TotalSeconds).ToString("#,###"));
 
                 }
 
@@ -91,13 +91,13 @@ namespace BTermDiscovery
 
                         // Records still to process: for example, 200 in total with 50 done leaves
                         // 150.
-                        long lHostory = lAll - lCount;
+                        long lRemaining = lAll - lCount;
 
                         // The projection assumes a constant time per record. For example, 10 s for
                         // 50 records is 0.2 s each, so 200 records take 40 s in total and the
                         // remaining 150 take 30 s.
                         TimeSpan tsTotal = new TimeSpan((ts.Ticks / lCount) * lAll);
-                        TimeSpan tsRemain = new TimeSpan((ts.Ticks / lCount) * lHostory);
+                        TimeSpan tsRemain = new TimeSpan((ts.Ticks / lCount) * lRemaining);
 
                         // The end time is now plus the projected remaining time, shown in local
                         // time.
@@ -105,7 +105,7 @@ namespace BTermDiscovery
 
                         // The trailing spaces on each line cover leftover characters when a
                         // shorter report is printed over a longer one in place.
-                        string Temp = "Statistics to {1}:         " + Environment.NewLine
+                        string format = "Statistics to {1}:         " + Environment.NewLine
                                 + "    processed: {2} records,         " + Environment.NewLine
                                 + "  time needed: {0} s,         " + Environment.NewLine
                                 + "        speed: {3} rec/s,         " + Environment.NewLine
@@ -116,9 +116,9 @@ namespace BTermDiscovery
                                 + "     end time: {8},         " + Environment.NewLine
                                 + "   total time: {9}         ";
                         return string.Format(
-                                        Temp,
-                                        ts.ToString(), sMsg, lCount.ToString("#,###"), ((double)(lCount) / ts.TotalSeconds).ToString("#,###"),
-                                        tsProc.ToString(), ((double)(lCount) / tsProc.TotalSeconds).ToString("#,###"), (lHostory).ToString("#,###"),
+                                        format,
+                                        ts.ToString(), sMsg, lCount.ToString("#,###"), ((double)lCount / ts.TotalSeconds).ToString("#,###"),
+                                        tsProc.ToString(), ((double)lCount / tsProc.TotalSeconds).ToString("#,###"), lRemaining.ToString("#,###"),
                                         tsRemain.ToString(), endEstimated.ToString(), tsTotal.ToString());
 
                 }

@@ -45,7 +45,7 @@ namespace BTermDiscovery
         {
             Dictionary<string, int> termdIds;
             List<Tuple<List<Tuple<int, double>>, double>> bowSpTOAll, bowSpTO;
-            int notFilteredTermCount, termCountFinal, domainCount;
+            int docCount, termCountFinal, domainCount;
             int[] docDomain;
             string[] allTerms;
             int[] termMapping;
@@ -55,25 +55,24 @@ namespace BTermDiscovery
 
             docDomain = preparedBows.Select(bow => bow.domain).ToArray();
             domainCount = preparedBows.Max(pb => pb.domain) + 1;
-            // This is the number of documents (one bag per DomainBow), despite the name. It is
-            // used as the document count in every later loop.
-            notFilteredTermCount = bowSpTOAll.Count();
+            // One bag per DomainBow, used as the document count in every later loop.
+            docCount = bowSpTOAll.Count();
             termCountFinal = 0;
-            int tmp = termdIds.Count;
-            TermFrequencies tf = GetTermFrequencies(bowSpTOAll, docDomain, tmp);
+            int termCount = termdIds.Count;
+            TermFrequencies tf = GetTermFrequencies(bowSpTOAll, docDomain, termCount);
             // Terms seen in fewer than all domains are dropped. termMapping sends each old id to a
             // dense new id, or to -1 for a dropped term. Example: counts per term [2,1,2] with two
             // domains give the mapping [0,-1,1].
             if (apperMin1EveryDomain)
             {
-                tmp = termdIds.Count;
-                for (int termId = 0; termId < tmp; termId++) if (tf.termDomainsCount[termId] == domainCount) termCountFinal++;
+                termCount = termdIds.Count;
+                for (int termId = 0; termId < termCount; termId++) if (tf.termDomainsCount[termId] == domainCount) termCountFinal++;
                 
                 
                 termMapping = new int[termdIds.Count];
                 int[] invIt = new int[termCountFinal];
                 int t = 0;
-                for (int termId = 0; termId < tmp; termId++)
+                for (int termId = 0; termId < termCount; termId++)
                 {
                     if (tf.termDomainsCount[termId] == domainCount)
                     {
@@ -102,7 +101,7 @@ namespace BTermDiscovery
             else
             {
                 bowSpTO = new List<Tuple<List<Tuple<int, double>>, double>>();
-                for (int docId = 0; docId < notFilteredTermCount; docId++)
+                for (int docId = 0; docId < docCount; docId++)
                 {
                     List<Tuple<int, double>> newVecTI = new List<Tuple<int, double>>();
                     List<Tuple<int, double>> oldVecTI = bowSpTOAll[docId].Item1;
@@ -163,32 +162,32 @@ namespace BTermDiscovery
                 // document once and termAll counts every occurrence. Without the filter, a term
                 // absent from the kept documents gives 0/0 = NaN.
                 hvrStat_TermDocCountRatio[termId] = counts.termAll[termId] / counts.docAll[termId];
-                double min = 1;
+                double termDomainProd = 1;
                 // This is the product of per-domain occurrence counts. It is zero whenever the
                 // term is missing from any domain, so only terms present everywhere score above
                 // zero.
-                for (int i = 0; i < domainCount; i++) min *= counts.termDomains[i, termId];
-                hvrStat_TermDomainCountProd[termId] = min;
-                hvrStat_termDomainProdRel[termId] = min / counts.termAll[termId];
-                double max = Double.MaxValue;
+                for (int i = 0; i < domainCount; i++) termDomainProd *= counts.termDomains[i, termId];
+                hvrStat_TermDomainCountProd[termId] = termDomainProd;
+                hvrStat_termDomainProdRel[termId] = termDomainProd / counts.termAll[termId];
+                double ratioMin = Double.MaxValue;
                 for (int i = 0; i < domainCount; i++)
                 {
                     // This is the ratio of a domain's occurrences to the occurrences in all other
                     // domains, and the minimum over domains is kept. Example: 6 in domain 0 and 2
                     // in domain 1 gives min(6/2, 2/6) = 0.333. A term found in only one domain
                     // divides by zero and yields 0 there.
-                    double t = counts.termDomains[i, termId] / (counts.termAll[termId] - counts.termDomains[i, termId]);
-                    max = Math.Min(max, t);
+                    double ratio = counts.termDomains[i, termId] / (counts.termAll[termId] - counts.termDomains[i, termId]);
+                    ratioMin = Math.Min(ratioMin, ratio);
                 }
-                hvrStat_termDomainRatioMin[termId] = max;
+                hvrStat_termDomainRatioMin[termId] = ratioMin;
 
                 // Domains 0 and 1 are indexed directly, so these statistics assume at least two
                 // domains. A zero denominator yields 0 instead of infinity.
                 hvrStat_termDomain1Ratio[termId] = counts.termDomains[1, termId] == 0 ? 0 : counts.termDomains[0, termId] / counts.termDomains[1, termId];
                 hvrStat_termDomain2Ratio[termId] = counts.termDomains[0, termId] == 0 ? 0 : counts.termDomains[1, termId] / counts.termDomains[0, termId];
                 hvrStat_termDomainSum[termId] = hvrStat_termDomain1Ratio[termId] + hvrStat_termDomain2Ratio[termId];
-                hvrStat_termDomainBalanceMin[termId] = Math.Min(hvrStat_termDomain1Ratio[termId], hvrStat_termDomain2Ratio[termId]); ;
-                hvrStat_termDomainBalanceMax[termId] = Math.Max(hvrStat_termDomain1Ratio[termId], hvrStat_termDomain2Ratio[termId]); ;
+                hvrStat_termDomainBalanceMin[termId] = Math.Min(hvrStat_termDomain1Ratio[termId], hvrStat_termDomain2Ratio[termId]);
+                hvrStat_termDomainBalanceMax[termId] = Math.Max(hvrStat_termDomain1Ratio[termId], hvrStat_termDomain2Ratio[termId]);
 
                 double prod = 1;
                 for (int i = 0; i < domainCount; i++) prod *= counts.docDomains[i, termId];
@@ -255,10 +254,10 @@ namespace BTermDiscovery
             // order, so the lists stay sorted.
             List<Tuple<List<Tuple<int, double>>, double>> termSpTO = new List<Tuple<List<Tuple<int, double>>, double>>();
             double[][] domainDocLength = new double[domainCount][];
-            for (int domainId = 0; domainId < domainCount; domainId++) domainDocLength[domainId] = new double[notFilteredTermCount];
-            double[] docLength = new double[notFilteredTermCount];
+            for (int domainId = 0; domainId < domainCount; domainId++) domainDocLength[domainId] = new double[docCount];
+            double[] docLength = new double[docCount];
             for (int termId = 0; termId < termCountFinal; termId++) termSpTO.Add(new Tuple<List<Tuple<int, double>>, double>(new List<Tuple<int, double>>(), 0d));
-            for (int docId = 0; docId < notFilteredTermCount; docId++)
+            for (int docId = 0; docId < docCount; docId++)
             {
                 int domainId = docDomain[docId];
                 foreach (Tuple<int, double> word in bowSpTO[docId].Item1)
@@ -278,13 +277,13 @@ namespace BTermDiscovery
             // termCountFinal is passed as the "document count", matching the swapped roles in the
             // IDF of the transposed space.
             Tuple<List<Tuple<int, double>>, double> docLengthTI = GetVecTFIDF(docLengthSparse, termCountFinal, docLength);
-            Tuple<double[], double> allDocsCentroid = BowProc.BowVectorMakeNonSparse(docLengthTI, notFilteredTermCount);
+            Tuple<double[], double> allDocsCentroid = BowProc.BowVectorMakeNonSparse(docLengthTI, docCount);
             Tuple<double[], double>[] domainDocsCentroids = new Tuple<double[], double>[domainCount];
             for (int domainId = 0; domainId < domainCount; domainId++)
             {
                 Tuple<List<Tuple<int, double>>, double> domainSparse = BowProc.BowVectorMakeSparse(new Tuple<double[], double>(domainDocLength[domainId], domainDocLength[domainId].Sum()));
                 Tuple<List<Tuple<int, double>>, double> domainTI = GetVecTFIDF(domainSparse, termCountFinal, docLength);
-                domainDocsCentroids[domainId] = BowProc.BowVectorMakeNonSparse(domainTI, notFilteredTermCount);
+                domainDocsCentroids[domainId] = BowProc.BowVectorMakeNonSparse(domainTI, docCount);
             }
             for (int termId = 0; termId < termCountFinal; termId++)
             {
@@ -498,8 +497,7 @@ namespace BTermDiscovery
             HashSet<string> extOutMethNames = new HashSet<string>();
             foreach (string hevrName in hevrNames)
             {
-                string d = hevrName;
-                if (extOutlierSets.ContainsKey(d)) extOutMethNames.Add(d); else userHevrNames.Add(d);
+                if (extOutlierSets.ContainsKey(hevrName)) extOutMethNames.Add(hevrName); else userHevrNames.Add(hevrName);
             }
             
             Dictionary<string, Heuristic> heuristics = new Dictionary<string, Heuristic>();
@@ -507,8 +505,7 @@ namespace BTermDiscovery
             string[] StaticHeuristics = new string[] { "Domain0DocCount", "Domain1DocCount", "OccursInBoth" };
             foreach (string heuristicName in StaticHeuristics.Union(hevrNames))
             {
-                string d = heuristicName;
-                Heuristic h = new Heuristic("TheDS_Desc", d, terms, BTermsUnderscore);
+                Heuristic h = new Heuristic("TheDS_Desc", heuristicName, terms, BTermsUnderscore);
                 heuristics.Add(h.attrName, h);
             }
 
@@ -710,8 +707,7 @@ namespace BTermDiscovery
             HashSet<string> extOutMethNames = new HashSet<string>();
             foreach(string hevrName in hevrNames)
             {
-                string d = hevrName;
-                if (extOutlierSets.ContainsKey(d)) extOutMethNames.Add(d); else userHevrNames.Add(d);
+                if (extOutlierSets.ContainsKey(hevrName)) extOutMethNames.Add(hevrName); else userHevrNames.Add(hevrName);
             }
             
             Dictionary<string, Heuristic> heuristics = new Dictionary<string, Heuristic>();
@@ -719,8 +715,7 @@ namespace BTermDiscovery
             string[] StaticHeuristics = new string[] { "Domain0DocCount", "Domain1DocCount", "OccursInBoth" };
             foreach (string heuristicName in StaticHeuristics.Union(hevrNames))
             {
-                string d = heuristicName;
-                Heuristic h = new Heuristic("TheDS_Desc", d, terms, BTermsUnderscore);
+                Heuristic h = new Heuristic("TheDS_Desc", heuristicName, terms, BTermsUnderscore);
                 heuristics.Add(h.attrName, h);
             }
 

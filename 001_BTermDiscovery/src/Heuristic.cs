@@ -96,7 +96,6 @@ namespace BTermDiscovery
 
             stats.auRocBest = CalcAuROC(bestOrder);
             stats.auRocWorst = CalcAuROC(worstOrder);
-            stats.auRocAvg = (stats.auRocBest + stats.auRocWorst) / 2.0;
 
             // score sorting information
             stats.scoreDecending = orderingDesc;
@@ -616,7 +615,7 @@ namespace BTermDiscovery
             // Groups by the text before the first ':' (empty when there is none), then by average
             // area, best first. The index i below relies on this list and the two arrays derived
             // from it sharing one order.
-            List<Heuristic> sortedHevs = hevristics.OrderBy(v => v.attrName.Contains(":") ? v.attrName.Split(':')[0] : "").ThenByDescending(v => v.stats.auRocAvg).ToList(); ;
+            List<Heuristic> sortedHevs = hevristics.OrderBy(v => v.attrName.Contains(":") ? v.attrName.Split(':')[0] : "").ThenByDescending(v => v.stats.auRocAvg).ToList();
             Program.ConsoleWriteLine(procs, " Done.");
 
             // split ensemble type from hevristic attr name

@@ -385,19 +385,18 @@ namespace BTermDiscovery
             procs.BTerms = SplitStringLower(bTerms, true);
             if (procs.hevristics != null && procs.hevristics.Count() > 0)
             {
-                if (procs.hevristics != null)
-                    foreach (var hvr in procs.hevristics)
-                        for (int s = 0; s < hvr.scores.Length; s++)
-                        {
-                            ref var score = ref hvr.scores[s];
-                            // Marks each score as positive when its term is one of the current
-                            // b-terms. This keeps existing heuristic results in line after the
-                            // b-term list changes.
-                            if (procs.BTerms.Contains(hvr.terms[score.orgPos]))
-                                score.positive = true;
-                            else
-                                score.positive = false;
-                        }
+                foreach (var hvr in procs.hevristics)
+                    for (int s = 0; s < hvr.scores.Length; s++)
+                    {
+                        ref var score = ref hvr.scores[s];
+                        // Marks each score as positive when its term is one of the current
+                        // b-terms. This keeps existing heuristic results in line after the
+                        // b-term list changes.
+                        if (procs.BTerms.Contains(hvr.terms[score.orgPos]))
+                            score.positive = true;
+                        else
+                            score.positive = false;
+                    }
             }
         }
 
@@ -423,7 +422,7 @@ namespace BTermDiscovery
         {
             // Every requested term starts at 0, so terms missing from the vocabulary still appear
             // with a zero count. The value stored is document frequency, not total frequency.
-            Dictionary<string, int> btFreqs = parsedBTerms.Select((term, id) => new { term }).ToDictionary(kvp => kvp.term, kvp => 0);
+            Dictionary<string, int> btFreqs = parsedBTerms.ToDictionary(term => term, term => 0);
             foreach (var term in procs.bows.vocBuilder.vocabulary.Values)
                 if (btFreqs.ContainsKey(term.Word))
                     btFreqs[term.Word] = term.NumDoc;
@@ -445,9 +444,8 @@ namespace BTermDiscovery
         {
             StringBuilder sb = new StringBuilder();
             sb.Append(string.Format("{0}\t{1}", "TermId" , "Term"));
-            foreach (var heur in procs.hevristics)
+            foreach (var hvr in procs.hevristics)
             {
-                var hvr = heur;
                 sb.Append(string.Format("\t{0}", hvr.attrName));
             }
             sb.AppendLine();
@@ -457,16 +455,14 @@ namespace BTermDiscovery
             for (int i = 0; i < procs.hevristics[0].terms.Count(); i++)
             {
                 sb.Append(string.Format("{0}\t{1}", i, procs.hevristics[0].terms[i]));
-                foreach (var heur in procs.hevristics)
+                foreach (var hvr in procs.hevristics)
                 {
-                    var hvr = heur;
                     sb.Append(string.Format("\t{0}", hvr.scores[i].value));
                 }
                 sb.AppendLine();
             }
 
-            string ret = sb.ToString();
-            return ret;
+            return sb.ToString();
         }
 
         public static string ToStringHevrScoresIxnoRo(ProcessingObject procs, string heuristicName)
@@ -490,8 +486,7 @@ namespace BTermDiscovery
             }
 
 
-            string ret = sb.ToString();
-            return ret;
+            return sb.ToString();
         }
 
 
@@ -511,7 +506,7 @@ namespace BTermDiscovery
             var orderedScores = procs.hevristics.Select(h => Heuristic.OrderScoresExact(h.scores, true, Heuristic.SameScoreInnerOrdering.originalId)).ToList();
             var scoreMax = orderedScores.Select(hvrScore => hvrScore.Max(s => s.value)).ToList();
             var scoreMin = orderedScores.Select(hvrScore => hvrScore.Min(s => s.value)).ToList();
-            var scoreRange = scoreMax.Select((hvrScore, index) => scoreMax[index] - scoreMin[index]).ToList(); ;
+            var scoreRange = scoreMax.Select((hvrScore, index) => scoreMax[index] - scoreMin[index]).ToList();
 
             
             var emw_outputTarget = orderedScores.Select(hvrScore=>0.0).ToList();
@@ -535,8 +530,7 @@ namespace BTermDiscovery
 
 
 
-            string ret = sb.ToString();
-            return ret;
+            return sb.ToString();
         }
 
         public static string ToStringOutliers(ProcessingObject procs)
@@ -546,8 +540,7 @@ namespace BTermDiscovery
 
         public static string ToStringOutlierSets(ProcessingObject procs)
         {
-            var outlierSets = procs.oulierSetsOrg;
-            return ToStringOutlierSets(outlierSets);
+            return ToStringOutlierSets(procs.oulierSetsOrg);
         }
 
         public static string ToStringOutlierSets(Dictionary<string, Dictionary<int, double>> outlierSets)
@@ -620,15 +613,14 @@ namespace BTermDiscovery
 
                 docId++;
             }
-            string ret = sb.ToString();
-            return ret;
+            return sb.ToString();
         }
 
         public static void ToStringBowSpaceAttributed(ProcessingObject procs, HashSet<string> markedBTerms, bool binaryOutput, bool skipEmptyDocuments, string tempFileName, bool onlyBterms)
         {
             // The writer closes the file also when writing fails.
             using (FileStream fileStream = new FileStream(tempFileName, FileMode.Create))
-            using (StreamWriter sb = new StreamWriter(fileStream))
+            using (StreamWriter writer = new StreamWriter(fileStream))
             {
                 string[] terms = procs.bowSpace.Words.Select(wrd => wrd.MostFrequentForm).ToArray();
                 HashSet<int> markedBTermIds = new HashSet<int>(terms.Select((term, id) => new { term, id }).Where(t => markedBTerms.Contains(t.term)).Select(t => t.id));
@@ -638,47 +630,47 @@ namespace BTermDiscovery
 
                 // Three header rows are written: column names, then types ("d" for discrete, "c" for
                 // continuous), then roles (id and title ignored, domain as class).
-                sb.Write("id\tc_l_a_s_s\ttitle");
+                writer.Write("id\tc_l_a_s_s\ttitle");
                 if (onlyBterms)
                 {
                     foreach (int id in markedBTermIds)
                     {
-                        sb.Write("\tBTerm_{0}", terms[id]);
+                        writer.Write("\tBTerm_{0}", terms[id]);
                     }
                 }
                 if (!onlyBterms)
-                    foreach (var term in (terms))
-                        sb.Write("\t{0}", term);
-                sb.WriteLine();
+                    foreach (var term in terms)
+                        writer.Write("\t{0}", term);
+                writer.WriteLine();
 
-                sb.Write("d\td\td");
+                writer.Write("d\td\td");
                 if (onlyBterms)
                 {
                     foreach (int id in markedBTermIds)
                     {
-                        sb.Write("\td");
+                        writer.Write("\td");
                     }
                 }
                 if (!onlyBterms)
                     for (int i = 0; i < termCount; i++)
                         if (binaryOutput)
-                            sb.Write("\td");
+                            writer.Write("\td");
                         else
-                            sb.Write("\tc");
-                sb.WriteLine();
+                            writer.Write("\tc");
+                writer.WriteLine();
 
-                sb.Write("ignore\tclass\tignore");
+                writer.Write("ignore\tclass\tignore");
                 if (onlyBterms)
                 {
                     foreach (int id in markedBTermIds)
                     {
-                        sb.Write("\tmeta");
+                        writer.Write("\tmeta");
                     }
                 }
                 if (!onlyBterms)
                     for (int i = 0; i < termCount; i++)
-                        sb.Write("\t");
-                sb.WriteLine();
+                        writer.Write("\t");
+                writer.WriteLine();
 
                 for (int docId = 0; docId < docCount; docId++)
                 {
@@ -686,11 +678,11 @@ namespace BTermDiscovery
                     var vec = procs.bowVectors[docId];
                     var doc = procs.bows.docs[docId];
 
-                    sb.Write("{0}", docId);
-                    sb.Write("\t");
-                    sb.Write("{0}", procs.bows.domains[doc.domain]);
-                    sb.Write("\t");
-                    sb.Write("{0}", "noTitle");
+                    writer.Write("{0}", docId);
+                    writer.Write("\t");
+                    writer.Write("{0}", procs.bows.domains[doc.domain]);
+                    writer.Write("\t");
+                    writer.Write("{0}", "noTitle");
                     if (onlyBterms)
                     {
                         foreach (int id in markedBTermIds)
@@ -703,8 +695,8 @@ namespace BTermDiscovery
                                 freqStr = "0";
                             else
                                 freqStr = binaryOutput ? "1" : freq.ToString("0.00000000", System.Globalization.CultureInfo.InvariantCulture);
-                            sb.Write("\t");
-                            sb.Write("{0}", freqStr);
+                            writer.Write("\t");
+                            writer.Write("{0}", freqStr);
                         }
                     }
                     if (!onlyBterms)
@@ -716,13 +708,13 @@ namespace BTermDiscovery
                                 freqStr = "0";
                             else
                                 freqStr = binaryOutput ? "1" : freq.ToString("0.00000000", System.Globalization.CultureInfo.InvariantCulture);
-                            sb.Write("\t");
-                            sb.Write("{0}", freqStr);
+                            writer.Write("\t");
+                            writer.Write("{0}", freqStr);
                         }
-                    sb.WriteLine();
+                    writer.WriteLine();
                 }
 
-                sb.Flush();
+                writer.Flush();
             }
         }
 

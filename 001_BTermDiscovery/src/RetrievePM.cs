@@ -212,10 +212,9 @@ namespace BTermDiscovery
 				//add them to results
 				foreach (int pmid in all_pmids)
 				{
-					int id = pmid;
-					if (retrievedRecords.ContainsKey(id))
+					if (retrievedRecords.ContainsKey(pmid))
 					{
-						PMExtraxt doc = retrievedRecords[id];
+						PMExtraxt doc = retrievedRecords[pmid];
 						string text = ((doc.Title ?? "") + " " + (doc.Abstract ?? "")).Trim();
 						// One line per article: "Pubmed:<id>", a tab, the domain label after "!",
 						// a tab, then title and abstract joined.

@@ -114,10 +114,10 @@ namespace BTermDiscovery
             Dictionary<KeyType, int> localDictionary = new Dictionary<KeyType, int>();
             foreach (KeyType word in sentence)
             {
-                int final;
-                if (localDictionary.TryGetValue(word, out final))
+                int count;
+                if (localDictionary.TryGetValue(word, out count))
                 {
-                    localDictionary[word] = final + 1;
+                    localDictionary[word] = count + 1;
                 }
                 else
                 {
@@ -176,7 +176,7 @@ namespace BTermDiscovery
         public void FinalizeAdditionsAndSort(int minNum, bool useNumDoc = true)
         {
             // Builds an empty single dictionary sized to the count of all slots, which it merges.
-            Dictionary<KeyType, VocWord> old = new VocabularyBuilder<KeyType>(0, this.vocSet.Sum(voc => voc.Count)).vocabulary;
+            Dictionary<KeyType, VocWord> merged = new VocabularyBuilder<KeyType>(0, this.vocSet.Sum(voc => voc.Count)).vocabulary;
             int tempId = 0;
             // Ranks by Num, with NumDoc only breaking ties: 1 - 1/NumDoc lies in [0, 1), so e.g.
             // Num 5 with NumDoc 2 scores 5.5 and never passes Num 6. Kept words get new Ids 0, 1,
@@ -184,9 +184,9 @@ namespace BTermDiscovery
             foreach (KeyValuePair<KeyType, VocWord> pair in this.vocSet.SelectMany(voc => voc).OrderByDescending(elem => elem.Value.Num + (1.0 - 1.0 / elem.Value.NumDoc)))
             {
                 if (useNumDoc && pair.Value.NumDoc >= minNum || !useNumDoc && pair.Value.Num >= minNum)
-                    old[pair.Key] = new VocWord(tempId++, pair.Value.Word, pair.Value.Num, pair.Value.NumDoc);
+                    merged[pair.Key] = new VocWord(tempId++, pair.Value.Word, pair.Value.Num, pair.Value.NumDoc);
             }
-            this.vocSet = new Dictionary<KeyType, VocWord>[] { old };
+            this.vocSet = new Dictionary<KeyType, VocWord>[] { merged };
             this.id = tempId;
         }
 
@@ -196,7 +196,7 @@ namespace BTermDiscovery
         /// </summary>
         public void FinalizeAdditionsAndSort(int minNum, List<HashSet<int>> domainTermId, int minDomainOccurance, HashSet<KeyType> includeWords, bool useNumDoc = true)
         {
-            Dictionary<KeyType, VocWord> old = new VocabularyBuilder<KeyType>(0, this.vocSet.Sum(voc => voc.Count)).vocabulary;
+            Dictionary<KeyType, VocWord> merged = new VocabularyBuilder<KeyType>(0, this.vocSet.Sum(voc => voc.Count)).vocabulary;
             int numDomains = domainTermId.Count;
             
             int tempId = 0;
@@ -209,9 +209,9 @@ namespace BTermDiscovery
                     if (domainTermId[i].Contains(pair.Value.Id))
                         domainOccurance++;
                 if (includeWords.Contains(pair.Key) || domainOccurance >= minDomainOccurance && (useNumDoc && pair.Value.NumDoc >= minNum || !useNumDoc && pair.Value.Num >= minNum))
-                    old[pair.Key] = new VocWord(tempId++, pair.Value.Word, pair.Value.Num, pair.Value.NumDoc);
+                    merged[pair.Key] = new VocWord(tempId++, pair.Value.Word, pair.Value.Num, pair.Value.NumDoc);
             }
-            this.vocSet = new Dictionary<KeyType, VocWord>[] { old };
+            this.vocSet = new Dictionary<KeyType, VocWord>[] { merged };
             this.id = tempId;
         }
 
