@@ -50,7 +50,7 @@ namespace BTermServices
             // The root is the only cluster with no parent, so Delete never removes it.
             Cluster root = new Cluster(null, allClusters, "")
             {
-                centorid = ModelUtils.ComputeCentroid(allDocIds, allDocsDataset, CentroidType.NrmL2),
+                centroid = ModelUtils.ComputeCentroid(allDocIds, allDocsDataset, CentroidType.NrmL2),
                 docs = allDocIds,
             };
 
@@ -136,12 +136,12 @@ namespace BTermServices
                 docIds.UnionWith(cluster.docs);
 
             UnlabeledDataset<SparseVector<double>> allDocsDataset = new UnlabeledDataset<SparseVector<double>>(bowVectors);
-            SparseVector<double> clusCtrTmp = ModelUtils.ComputeCentroid(docIds, allDocsDataset, CentroidType.NrmL2);
+            SparseVector<double> clusterCentroid = ModelUtils.ComputeCentroid(docIds, allDocsDataset, CentroidType.NrmL2);
             CosineSimilarity cosSim = new CosineSimilarity();
             List<Tuple<int,double>> sims = new List<Tuple<int,double>>();
             foreach (int docId in docIds)
             {
-                sims.Add(new Tuple<int,double>(docId,cosSim.GetSimilarity(clusCtrTmp, bowVectors[docId])));
+                sims.Add(new Tuple<int,double>(docId,cosSim.GetSimilarity(clusterCentroid, bowVectors[docId])));
             }
 
             // Ranks by cosine similarity to the normalized centroid of the union of the requested
@@ -222,7 +222,7 @@ namespace BTermServices
         public Color color;
 
         public HashSet<int> docs;
-        public SparseVector<double> centorid;
+        public SparseVector<double> centroid;
 
         public Cluster(Cluster parent, ConcurrentDictionary<String, Cluster> allClust, String idPrefix="")
         {
@@ -264,26 +264,26 @@ namespace BTermServices
             // at this point.
             double numParent = (parentLoop.docs==null || parentLoop.docs.Count == 0) ? 1 : parentLoop.docs.Count;
             double numMe = (docs == null || docs.Count == 0) ? 1 : docs.Count;
-            double val = countParent / numParent;
-            double valn = (countParent + numMe) / numParent;
-            double val2 = (val + valn) / 2;
+            double spanStart = countParent / numParent;
+            double spanEnd = (countParent + numMe) / numParent;
+            double spanMid = (spanStart + spanEnd) / 2;
             // This shifts the midpoint of the cluster's span by half a turn. Example: with an
-            // offset of 200 out of 1000 and numMe 1, val2 is about 0.2, which shifts to 0.7 and
+            // offset of 200 out of 1000 and numMe 1, spanMid is about 0.2, which shifts to 0.7 and
             // falls in the last band.
-            val2 = (val2 + 0.5) % 1;
-            if (val2 < 1.0 / 3)
+            spanMid = (spanMid + 0.5) % 1;
+            if (spanMid < 1.0 / 3)
             {
-                double h = (val2 - 0.0) * 3;
+                double h = (spanMid - 0.0) * 3;
                 color = Color.FromArgb((int)(140 * (1 - h)), (int)(255 * (h)), 0);
             }
-            else if (val2 < 2.0 / 3)
+            else if (spanMid < 2.0 / 3)
             {
-                double h = (val2 - 1.0 / 3) * 3;
+                double h = (spanMid - 1.0 / 3) * 3;
                 color = Color.FromArgb(0, (int)(255 * (1 - h)), (int)(255 * (h)));
             }
-            else if (val2 < 3.0/3)
+            else if (spanMid < 3.0/3)
             {
-                double h = (val2 - 2.0 / 3) * 3;
+                double h = (spanMid - 2.0 / 3) * 3;
                 color = Color.FromArgb((int)(255 * (h)), 0, (int)(255 * (1 - h)));
             }
             else
@@ -354,7 +354,7 @@ namespace BTermServices
             targetCluster.childs.AddRange(childs);
             childs.ForEach((child) => child.parent = targetCluster);
             UnlabeledDataset<SparseVector<double>> dataset = new UnlabeledDataset<SparseVector<double>>(bowVectors);
-            targetCluster.centorid = ModelUtils.ComputeCentroid(targetCluster.docs, dataset, CentroidType.NrmL2);
+            targetCluster.centroid = ModelUtils.ComputeCentroid(targetCluster.docs, dataset, CentroidType.NrmL2);
             // The merged cluster's slot in its own parent is replaced by a placeholder, and its id
             // is removed from allClust. Its docs stay in its former ancestors.
             Delete(allClust, procObj);
@@ -368,7 +368,7 @@ namespace BTermServices
 
             if (newProcStarted)
             {
-                proc = Process.GetNewUniqieProcess(procObj);
+                proc = Process.GetNewUniqueProcess(procObj);
                 proc.ProgressText = "[" + proc.Id + "] Splitting cluster '" + GetKeywords(4, bowSpace) + "'";
                 proc.ProgressPerc = 0;
                 procObj.messages.Enqueue(new Message() { msg = "New process was created with id [" + proc.Id + "] which will split the cluster '" + GetKeywords(4, bowSpace) + "'.", title = "Splitting started", type = MessageType.Info });
@@ -401,7 +401,7 @@ namespace BTermServices
                 if (splitLimitMinDoc == 0 || child.Items.Count > splitLimitMinDoc)
                 {
                     Cluster c = new Cluster(this, allClust);
-                    c.centorid = child.ComputeCentroid(bowsForClusteringDataset, CentroidType.NrmL2);
+                    c.centroid = child.ComputeCentroid(bowsForClusteringDataset, CentroidType.NrmL2);
                     // k-means item indices are positions in the enumeration order of docs, so
                     // ElementAt maps them back to global document ids. That order has to stay the
                     // same as the order used to build the dataset.
@@ -436,7 +436,7 @@ namespace BTermServices
 
         public String GetKeywords(int num,BowSpace bowSpace)
         {
-            return bowSpace.GetKeywordsStr(centorid, num);
+            return bowSpace.GetKeywordsStr(centroid, num);
         }
 
         public ClusterVis GetVisData(BowSpace bowSpace,String hierId)
@@ -519,16 +519,16 @@ namespace BTermServices
         {
             get
             {
-                String tmp = progressText;
+                String text = progressText;
                 if (progressText == null)
-                    tmp = "Process [" + id + "]: " + progressPerc.ToString("0.00") + "% done";
+                    text = "Process [" + id + "]: " + progressPerc.ToString("0.00") + "% done";
 
                 if (canceled)
-                    tmp += " (canceled)";
+                    text += " (canceled)";
                 else if (cancel)
-                    tmp += " (cancelation pending)";
+                    text += " (cancelation pending)";
 
-                return tmp;
+                return text;
             }
             set
             {
@@ -589,7 +589,7 @@ namespace BTermServices
             }
         }
 
-        public static Process GetNewUniqieProcess(ProcessingObjectTC procObj)
+        public static Process GetNewUniqueProcess(ProcessingObjectTC procObj)
         {
             Process proc = null;
 

@@ -72,7 +72,7 @@ namespace BTermServices.Controllers
       // Only a path is stored here; ProcessModel reads the file later, and only if
       // IsInsideDataFolder accepts the path.
       model.LocalFile = Server.MapPath("~/Content/Data/MigMag/Documents.txt");
-      FillOultiersFromFile(model, Server.MapPath("~/Content/Data/MigMag/Outliers.txt"), procs);
+      FillOutliersFromFile(model, Server.MapPath("~/Content/Data/MigMag/Outliers.txt"), procs);
       model.Domain1Keyword = "migraine";
       model.Domain2Keyword = "magnesium";
       return View("Start", model);
@@ -91,7 +91,7 @@ namespace BTermServices.Controllers
 
       model.Bterms = System.IO.File.ReadAllText(Server.MapPath("~/Content/Data/AutCal/BTerms.txt"));
       model.LocalFile = Server.MapPath("~/Content/Data/AutCal/Documents.txt");
-      FillOultiersFromFile(model, Server.MapPath("~/Content/Data/AutCal/Outliers.txt"), procs);
+      FillOutliersFromFile(model, Server.MapPath("~/Content/Data/AutCal/Outliers.txt"), procs);
       model.Domain1Keyword = "autism";
       model.Domain2Keyword = "calcineurin";
       return View("Start", model);
@@ -121,7 +121,7 @@ namespace BTermServices.Controllers
       return model;
     }
 
-    private static void FillOultiersFromFile(SimpleModel model, string filenameOutlier, ProcessingObject procs)
+    private static void FillOutliersFromFile(SimpleModel model, string filenameOutlier, ProcessingObject procs)
     {
       // A missing outlier file gives null content, which is passed on to ParseOutliers as it is.
       string content = System.IO.File.Exists(filenameOutlier) ? System.IO.File.ReadAllText(filenameOutlier) : null;

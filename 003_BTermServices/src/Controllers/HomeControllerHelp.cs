@@ -150,7 +150,6 @@ namespace BTermServices.Controllers
     public void ProcessModel(SimpleModel model, bool processAll)
     {
       StringBuilder sb = new StringBuilder();
-      sb.Clear();
       string documentSource = "";
       string filename = "";
       var usedb = model.UseDatabases;
@@ -476,8 +475,8 @@ namespace BTermServices.Controllers
 
       //quality %
       dBow.quality = new double[] {
-        (double)sumQuality / dBow.text.Length,
-        (double)sumQuality / Math.Log(dBow.text.Length),
+        sumQuality / dBow.text.Length,
+        sumQuality / Math.Log(dBow.text.Length),
         maxQuality
       };
     }

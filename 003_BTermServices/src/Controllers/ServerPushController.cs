@@ -9,7 +9,7 @@ namespace BTermServices.Controllers
     using static ServerPushServer;
 
     /// <summary>
-    /// ControllerZaServerPushTexTercase.
+    /// Controller for the server push of the topic-circle page.
     /// </summary>
     [SessionState(System.Web.SessionState.SessionStateBehavior.ReadOnly)]
     public class ServerPushController : AsyncController

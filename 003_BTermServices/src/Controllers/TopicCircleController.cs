@@ -38,7 +38,7 @@ namespace BTermServices.Controllers
 
         public void CreateDummyProcess()
         {
-            Process proc = Process.GetNewUniqieProcess(procObj);
+            Process proc = Process.GetNewUniqueProcess(procObj);
             Random rand = new Random();
             double speed = rand.Next(19) + 1;
             int interval = rand.Next(19) * 100 + 100;
@@ -88,8 +88,7 @@ namespace BTermServices.Controllers
 
         public void TerminateProcess(string id)
         {
-            List<Process> list = procObj.processes;
-            lock (list)
+            lock (procObj.processes)
             {
                 // Several processes may share an id only if the generator allows it; every match
                 // is flagged, and the worker itself notices the flag on its next loop check.
@@ -114,7 +113,7 @@ namespace BTermServices.Controllers
 
         public void PrepareDataWorker(string dataFile, string path, string sessionId)
         {
-            Process proc = Process.GetNewUniqieProcess(procObj);
+            Process proc = Process.GetNewUniqueProcess(procObj);
             proc.ProgressText = "Loading the file";
             procObj.messages.Enqueue(new Message() { msg = "New process was created with id [" + proc.Id + "] which will perform the task.", title = "Initial data analysis started", type = MessageType.Info });
             
@@ -133,9 +132,9 @@ namespace BTermServices.Controllers
             IStemmer stemmer;
             TextMiningUtils.GetLanguageTools(Language.English, out stopWords, out stemmer);
             UnicodeTokenizer tokenizer = new UnicodeTokenizer() { MinTokenLen = 2, Filter = TokenizerFilter.AlphabeticNumericUnderscore };
-            string [] lines = (System.IO.File.ReadAllLines(file));
+            string [] lines = System.IO.File.ReadAllLines(file);
             proc.ProgressText = "File lodaed, preparing data structures for preprocessing";
-            proc.ProgressPerc = 20 ;
+            proc.ProgressPerc = 20;
             BowSpace bowSpace = new BowSpace();
             bowSpace.Tokenizer = tokenizer;
             bowSpace.StopWords = stopWords;

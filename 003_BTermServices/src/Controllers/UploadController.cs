@@ -50,8 +50,8 @@ namespace BTermServices.Controllers
         {
             try
             {
-                string filePrefix = Path.GetFileName(filePath);
-                var date = new DateTime(long.Parse(filePrefix.Split('_')[1]));
+                string fileName = Path.GetFileName(filePath);
+                var date = new DateTime(long.Parse(fileName.Split('_')[1]));
 
                 return date.ToString(CultureInfo.InvariantCulture);
             }
@@ -110,8 +110,8 @@ namespace BTermServices.Controllers
         {
             fileName = GetUniqueFileName(fileName);
             string fileOnly = Path.GetFileName(fileName);
-            string fileName2 = String.Format("{0}_{1}_{2}", Session.SessionID, DateTime.Now.Ticks, fileOnly);
-            return Path.Combine(Request.MapPath("~/Uploads"), fileName2);
+            string storedName = String.Format("{0}_{1}_{2}", Session.SessionID, DateTime.Now.Ticks, fileOnly);
+            return Path.Combine(Request.MapPath("~/Uploads"), storedName);
         }
 
         public JsonResult AjaxUpload(HttpPostedFileBase file)
@@ -186,7 +186,7 @@ namespace BTermServices.Controllers
                     msg = fail ?
                             String.Format("System cannot create a specified file '{0}' on a local hard drive!", file) :
                           numAll == -1 ?
-                            String.Format("There was an error retrieving data from PubMed database.") :
+                            "There was an error retrieving data from PubMed database." :
                           numAll == 0 ?
                             String.Format("System successfully started PubMed Fetch, " +
                                 "however the PubMed database responded with no documents to correspond to your query '{0}'" +
@@ -201,7 +201,7 @@ namespace BTermServices.Controllers
 
         public void PubmedFetchWorker(string query, string fileNice, string file, string label, int num, int numAll, ProcessingObjectTC procObj)
         {
-            var proc = Process.GetNewUniqieProcess(procObj);
+            var proc = Process.GetNewUniqueProcess(procObj);
             proc.ProgressText = "initializing";
             DateTime dtStart = DateTime.Now;
             Action<string> progressText = (text) => proc.ProgressText = text;
@@ -248,14 +248,14 @@ namespace BTermServices.Controllers
                     Data = new
                     {
                         error = true,
-                        result = String.Format("The selected example file is currently not available on the server. Please pick another and try again."),
-                        msg = String.Format("Error")
+                        result = "The selected example file is currently not available on the server. Please pick another and try again.",
+                        msg = "Error"
                     },
                     ContentType = "text/html; charset=utf-8"
                 };
 
             }
-            var fiSrc = new FileInfo(System.IO.Path.Combine(Request.MapPath("~/Content/Data/YahFin"), "YahooFinance.load.txt").ToString());
+            var fiSrc = new FileInfo(Path.Combine(Request.MapPath("~/Content/Data/YahFin"), "YahooFinance.load.txt"));
             fiSrc.CopyTo(GetNewFilePath("YahooFinance.txt"));
             return new JsonResult
             {
@@ -263,7 +263,7 @@ namespace BTermServices.Controllers
                 {
                     error = false,
                     result = String.Format("Example file '{0}' was successfully transferred to your repository.", "YahooFinance.txt"),
-                    msg = String.Format("Success"),
+                    msg = "Success",
                     files = GetSessionFileListExtended()
                 },
                 ContentType = "text/html; charset=utf-8"

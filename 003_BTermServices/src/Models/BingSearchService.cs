@@ -43,7 +43,7 @@ namespace BTermServices.Models
             request.Adult = AdultOption.Moderate;
             request.AdultSpecified = true;
             request.Options = new SearchOption[] { default(SearchOption), SearchOption.EnableHighlighting };
-            request.Web = new BTermServices.net.bing.api.WebRequest(); ;
+            request.Web = new BTermServices.net.bing.api.WebRequest();
             request.Web.Count = queryBox.ResultsPerPage;
             request.Web.CountSpecified = true;
             request.Web.Offset = (uint)queryBox.PageId * queryBox.ResultsPerPage;
