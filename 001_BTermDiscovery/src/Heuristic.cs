@@ -287,8 +287,8 @@ namespace BTermDiscovery
             if (scoreList == null) return 0.0;
 
             double auROC = 0.0;
-            double cntBTerms = 0;
             double cntNonBterms = 0;
+            double cntBTerms = 0;
 
             // iterate through all ordered scores from best to worst
             for (int i = 0; i < scoreList.Length; i++)
@@ -296,21 +296,21 @@ namespace BTermDiscovery
                 // determine if score in this line was positive, 0 if so else 1
                 double isThisNonBterm = scoreList[i].positive ? 0 : 1;
 
-                // number of BTerms
-                cntBTerms += isThisNonBterm;
+                // number of non-BTerms
+                cntNonBterms += isThisNonBterm;
 
-                // number on non-BTerm is current possition-1 - number of BTerm found so far
-                cntNonBterms = i + 1 - cntBTerms;
+                // number of BTerms is current possition+1 - number of non-BTerms found so far
+                cntBTerms = i + 1 - cntNonBterms;
 
                 // this is the new ROC area - number of non-BTerms multiplied with number of terms at this point
-                double currArea = isThisNonBterm * cntNonBterms;
+                double currArea = isThisNonBterm * cntBTerms;
 
                 // save area
                 auROC += currArea;
             }
 
             // normalize auROC
-            double auROCn = auROC / cntBTerms / cntNonBterms;
+            double auROCn = auROC / cntNonBterms / cntBTerms;
             return auROCn;
         }
 
@@ -346,10 +346,10 @@ namespace BTermDiscovery
             if (dataPointNum < scoreList.Count(score => score.positive) * 2 + 2)
                 throw new Exception("There is insufficient number of data points available for this dataset");
 
-            // As computed, cntBTerms grows by one for each non-positive score and feeds roc[0]
-            // (x). cntNonBterms is the number of positives so far and feeds roc[1] (y).
-            double cntBTerms = 0;   // numer of processed terms
-            double cntNonBterms = 0;
+            // cntNonBterms grows by one for each non-positive score and feeds roc[0] (x).
+            // cntBTerms is the number of positives so far and feeds roc[1] (y).
+            double cntNonBterms = 0;   // numer of processed terms
+            double cntBTerms = 0;
             double prevScore = double.MaxValue;  // previous score value
 
             int currRoc = 0;    // number of ROC points so far
@@ -365,46 +365,46 @@ namespace BTermDiscovery
             {
                 // On the extra pass these stay at MaxValue. That makes the check against
                 // roc[1][currRoc] below always true, so the final group is always emitted.
-                double numBTerms = double.MaxValue;
                 double numNonBterms = double.MaxValue;
+                double numBTerms = double.MaxValue;
 
                 if (i < scoreList.Length)
                 {
                     // determine if score in this line was BTerm, 0 if so else 1
-                    numBTerms = cntBTerms + (scoreList[i].positive ? 0 : 1);
+                    numNonBterms = cntNonBterms + (scoreList[i].positive ? 0 : 1);
 
-                    // number on non-BTerm up to and including this score is current possition-1 - number of BTerm found so far
-                    numNonBterms = i + 1 - numBTerms;
+                    // number of BTerms up to and including this score is current possition+1 - number of non-BTerms found so far
+                    numBTerms = i + 1 - numNonBterms;
                 }
 
                 // see if we can add new ROC point
                 if (i == scoreList.Length || (scoreList[i].value != prevScore || type == RocType.Actual))
-                    if (numNonBterms != roc[1][currRoc])
+                    if (numBTerms != roc[1][currRoc])
                     {
                         // remember last score
                         prevScore = i == scoreList.Length ? double.MaxValue : scoreList[i].value;
                         
                         // The point written here uses the counts from before the current term,
-                        // because cntBTerms and cntNonBterms are only advanced at the step below.
+                        // because cntNonBterms and cntBTerms are only advanced at the step below.
                         // The curve therefore closes the previous tie group.
                         switch (type)
                         {
                             // add best scenario
                             case RocType.Best:
                                 // if new point can be made horizontally add it
-                                if (cntNonBterms != roc[1][currRoc])
+                                if (cntBTerms != roc[1][currRoc])
                                 {
                                     // add first xor point in horisontal line
                                     currRoc++;
                                     roc[0][currRoc] = roc[0][currRoc - 1];
-                                    roc[1][currRoc] = cntNonBterms;
+                                    roc[1][currRoc] = cntBTerms;
                                 }
 
-                                if (cntBTerms != roc[0][currRoc])
+                                if (cntNonBterms != roc[0][currRoc])
                                 {
                                     // add the point in verticaly line
                                     currRoc++;
-                                    roc[0][currRoc] = cntBTerms;
+                                    roc[0][currRoc] = cntNonBterms;
                                     roc[1][currRoc] = roc[1][currRoc - 1];
                                 }
                                 break;
@@ -413,20 +413,20 @@ namespace BTermDiscovery
                             case RocType.Worst:
 
                                 // if new point can be made vertically add it
-                                if (cntBTerms != roc[0][currRoc])
+                                if (cntNonBterms != roc[0][currRoc])
                                 {
                                     // add first xor point in verticaly line
                                     currRoc++;
-                                    roc[0][currRoc] = cntBTerms;
+                                    roc[0][currRoc] = cntNonBterms;
                                     roc[1][currRoc] = roc[1][currRoc - 1];
                                 }
 
-                                if (cntNonBterms != roc[1][currRoc])
+                                if (cntBTerms != roc[1][currRoc])
                                 {
                                     // add the second point in horisontal line
                                     currRoc++;
                                     roc[0][currRoc] = roc[0][currRoc - 1];
-                                    roc[1][currRoc] = cntNonBterms;
+                                    roc[1][currRoc] = cntBTerms;
                                 }
                                 break;
 
@@ -434,8 +434,8 @@ namespace BTermDiscovery
                             case RocType.Average:
                             case RocType.Actual:
                                 currRoc++;
-                                roc[0][currRoc] = cntBTerms;
-                                roc[1][currRoc] = cntNonBterms;
+                                roc[0][currRoc] = cntNonBterms;
+                                roc[1][currRoc] = cntBTerms;
                                 break;
                         }
                     }
@@ -443,16 +443,16 @@ namespace BTermDiscovery
                 // step
                 if (i < scoreList.Length)
                 {
-                    cntBTerms = numBTerms;
                     cntNonBterms = numNonBterms;
+                    cntBTerms = numBTerms;
                 }
             }
 
             // flatten out zero derivative points
             for (; currRoc < dataPointNum; currRoc++)
             {
-                roc[0][currRoc] = cntBTerms;
-                roc[1][currRoc] = cntNonBterms;
+                roc[0][currRoc] = cntNonBterms;
+                roc[1][currRoc] = cntBTerms;
             }
 
 
