@@ -20,12 +20,7 @@ namespace BTermServices.Views {
  id = id 
  };
  
- MvcHtmlString lnk = html.ActionLink(linkText, an, routeValues, htmlAttributes); 
-
- StringBuilder sb = new StringBuilder(); 
- sb.Append(lnk.ToString()); 
-
- return MvcHtmlString.Create(sb.ToString()); 
+ return html.ActionLink(linkText, an, routeValues, htmlAttributes); 
  } 
 
  public static MvcHtmlString ActionLinkExternal(this HtmlHelper html, string url, string linkText = "(follow)") 
@@ -39,11 +34,7 @@ namespace BTermServices.Views {
  href = url
  }; 
 
- MvcHtmlString lnk = html.ActionLink(linkText, an, routeValues, htmlAttributes); 
-
- StringBuilder sb = new StringBuilder(); 
- sb.Append(lnk.ToString()); 
- return MvcHtmlString.Create(sb.ToString()); 
+ return html.ActionLink(linkText, an, routeValues, htmlAttributes); 
  } 
 
  public static MvcHtmlString EventTrackJS(this HtmlHelper html, TrackedEvent trackedEvent, string eventId, string label = "", bool javascriptExpresions = false) 
@@ -58,8 +49,7 @@ namespace BTermServices.Views {
  label = HttpUtility.JavaScriptStringEncode(label); 
  } 
  string appmsg = String.Format("javascript: TrackEvent('{1}',{0}{2}{0},{0}{3}{0});", q, trackedEvent.ToString(), eventId, label); 
- MvcHtmlString str = MvcHtmlString.Create(appmsg); 
- return str; 
+ return MvcHtmlString.Create(appmsg); 
  } 
 
  public static MvcHtmlString Raw(this String html) 
