@@ -15,7 +15,7 @@ namespace Tests
     {
         public const int Port = 8191;
         public static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
-        public static readonly string Site = Path.Combine(Root, "003_BTermServices");
+        public static readonly string Site = Path.Combine(Root, "BTermServices");
 
         public WebSiteFixture()
         {

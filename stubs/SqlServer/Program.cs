@@ -1,4 +1,4 @@
-// Stand-in for the SQL Server database "Pubmed" that the text explorer (003_BTermServices) reads through
+// Stand-in for the SQL Server database "Pubmed" that the text explorer (BTermServices) reads through
 // System.Data.SqlClient: a TDS 7.4 endpoint without encryption on 127.0.0.1 that logs any user in, runs each
 // batch and sp_executesql call on a local PostgreSQL database seeded from pubmed.sql, rewriting the T-SQL dialect
 // the given queries use (TOP(n), CROSS APPLY), and returns the rows as int, float and nvarchar columns.
