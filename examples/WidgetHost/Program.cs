@@ -1,4 +1,4 @@
-// Does the workflow host's part for the widgets of CrossBeeInterfaces and 004_LatinoInterfaces:
+// Does the workflow host's part for the widgets of CrossBeeInterfaces and LatinoInterfaces:
 // reads the inputs, calls the widgets in a small workflow and prints what comes back.
 using System;
 using System.Collections;
